@@ -406,7 +406,7 @@ public class BasicFunctions : MonoBehaviour
         return ((value + addValue) % loopCount + loopCount) % loopCount;
     }
 
-    public static string SetFixedStringLength(string input, int desiredLength,string Fill, bool AddToFront = false)
+    public static string SetFixedStringLength(string input, int desiredLength,string c, bool AddToFront = true)
     {
         // Handle the case where input is already the desired length
         if (input.Length == desiredLength)
@@ -424,19 +424,19 @@ public class BasicFunctions : MonoBehaviour
         string result = input;
 
         //Failsafe incase an invalid char is input
-        if(Fill.Length == 0)
+        if(c.Length == 0)
         {
-            // An empty Fill would never grow the string and the loops would spin forever.
-            Fill = " ";
+            // An empty fill would never grow the string and the loops would spin forever.
+            c = " ";
         }
 
         if (AddToFront)
         {
             while (result.Length < desiredLength)
             {
-                // A multi-character Fill can overshoot the length. The Substring below trims the
+                // A multi-character fill can overshoot the length. The Substring below trims the
                 // extra from the far side, so the original input is kept intact.
-                result = Fill + result;
+                result = c + result;
             }
 
             return result.Substring(result.Length - desiredLength);
@@ -445,7 +445,7 @@ public class BasicFunctions : MonoBehaviour
         {
             while (result.Length < desiredLength)
             {
-                result += Fill;
+                result += c;
             }
 
             return result.Substring(0,desiredLength);
@@ -484,7 +484,7 @@ public class BasicFunctions : MonoBehaviour
             return CombineStringParts(splitString, splitChar.ToString());
         }
 
-        splitString[lastIndex] = SetFixedStringLength(splitString[lastIndex], desiredNumberOfDecimals,"0");
+        splitString[lastIndex] = SetFixedStringLength(splitString[lastIndex], desiredNumberOfDecimals,"0", false);
 
         return CombineStringParts(splitString, splitChar.ToString());
     }

@@ -46,6 +46,8 @@ public static class ExtensionFunctions
         value = newValue;
     }
 
+    public static bool IndexWithinRange<T>(this int index, T[] collection) => BasicFunctions.IndexWithinRange(index, collection);
+
     public static Vector2 CastToV2(this Vector3 vector)
     {
         // Drops y and maps world z onto the Vector2 y, which gives a top-down position on the

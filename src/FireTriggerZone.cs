@@ -11,7 +11,7 @@ public class FireTriggerZone : MonoBehaviour
         {
             // The rate is scaled by the frame time while the player stays inside. For example, 10
             // per second with a 0.02 s step deals 0.2 per call.
-            GameManager.Instance.TakeDamage(DamageType.Lava, FireDamagePerSecond * Time.deltaTime);
+            GameManager.Instance.TakeDamage(DamageType.Fire, FireDamagePerSecond * Time.deltaTime);
         }
     }
 }
