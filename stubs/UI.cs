@@ -18,7 +18,7 @@ namespace UnityEngine
 
     public static class RectTransformUtility
     {
-        /// <summary>Screen-space overlay: a world point is already in screen pixels, so its x, y.</summary>
+        /// <summary>Screen-space overlay: a world point is already in screen pixels, so its x, y (the camera is not used).</summary>
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => new Vector2(worldPoint.x, worldPoint.y);
     }
 }
