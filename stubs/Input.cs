@@ -13,13 +13,19 @@ namespace UnityEngine
     {
         /// <summary>Holds a key down or lets it go from the next frame on. Names: "a".."z", "0".."9",
         /// "space", "tab", "enter", "escape", "up", "down", "left", "right".</summary>
-        public static void SetKey(string key, bool down) => InputState.pendingKeys[(int)InputState.ParseKey(key)] = down;
+        public static void SetKey(string key, bool down)
+        {
+            int k = (int)InputState.ParseKey(key);
+            if (!down && InputState.pendingKeys[k]) InputState.releasedKeys[k] = true;
+            InputState.pendingKeys[k] = down;
+        }
         /// <summary>Mouse position in screen pixels (origin bottom left, screen 1920x1080), from the next frame on.</summary>
         public static void SetMousePosition(Vector2 pixel) => InputState.pendingMouse = pixel;
         /// <summary>0 left, 1 right, 2 middle.</summary>
         public static void SetMouseButton(int button, bool down)
         {
             if (button < 0 || button > 2) throw new ArgumentException("Mouse button must be 0, 1 or 2: " + button);
+            if (!down && InputState.pendingButtons[button]) InputState.releasedButtons[button] = true;
             InputState.pendingButtons[button] = down;
         }
     }
@@ -30,6 +36,8 @@ namespace UnityEngine
         internal static readonly int KeyCount = Enum.GetValues(typeof(Key)).Length;
         internal static readonly bool[] pendingKeys = new bool[KeyCount], keys = new bool[KeyCount], lastKeys = new bool[KeyCount];
         internal static readonly bool[] pendingButtons = new bool[3], buttons = new bool[3], lastButtons = new bool[3];
+        // A release and a new press between two frames still count as a new press, as queued events would.
+        internal static readonly bool[] releasedKeys = new bool[KeyCount], releasedButtons = new bool[3];
         internal static Vector2 pendingMouse, mouse, lastMouse;
         internal static CursorLockMode cursorLock;
         internal static bool cursorVisible = true;
@@ -47,6 +55,10 @@ namespace UnityEngine
             Array.Copy(pendingKeys, keys, KeyCount);
             Array.Copy(buttons, lastButtons, 3);
             Array.Copy(pendingButtons, buttons, 3);
+            for (int k = 0; k < KeyCount; k++) if (releasedKeys[k] && keys[k]) lastKeys[k] = false;
+            for (int b = 0; b < 3; b++) if (releasedButtons[b] && buttons[b]) lastButtons[b] = false;
+            Array.Clear(releasedKeys, 0, KeyCount);
+            Array.Clear(releasedButtons, 0, 3);
             lastMouse = mouse;
             mouse = pendingMouse;
             foreach (InputAction action in enabledActions.ToArray()) action.Update();
@@ -54,7 +66,7 @@ namespace UnityEngine
 
         static void Clear()
         {
-            foreach (bool[] a in new[] { pendingKeys, keys, lastKeys, pendingButtons, buttons, lastButtons }) Array.Clear(a, 0, a.Length);
+            foreach (bool[] a in new[] { pendingKeys, keys, lastKeys, pendingButtons, buttons, lastButtons, releasedKeys, releasedButtons }) Array.Clear(a, 0, a.Length);
             pendingMouse = mouse = lastMouse = Vector2.zero;
             foreach (InputAction action in enabledActions.ToArray()) action.Disable();
             enabledActions.Clear();
