@@ -103,7 +103,6 @@ public class BeginSoundAfterTime : MonoBehaviour
         }
 
         chainIndex++;
-        PlayNextChainedVoiceLine();
     }
 
     private void PlayNextChainedVoiceLine()

@@ -99,28 +99,8 @@ public class SensorSwapUI : MonoBehaviour
     public bool TryGetCell(Vector2 screenPos, Sensor sensor, out CellData[,] grid, out int x, out int y)
     {
         float halfCell = CellSize * 0.5f;
-        foreach (CellData[,] candidate in grids)
-        {
-            for (int cx = 0; cx < candidate.GetLength(0); cx++)
-            {
-                for (int cy = 0; cy < candidate.GetLength(1); cy++)
-                {
-                    Vector3 center = candidate[cx, cy].anchor.position;
-                    if (Mathf.Abs(screenPos.x - center.x) <= halfCell && Mathf.Abs(screenPos.y - center.y) <= halfCell)
-                    {
-                        grid = candidate;
-                        x = cx;
-                        y = cy;
-                        return true;
-                    }
-                }
-            }
-        }
-
-        grid = null;
-        x = -1;
-        y = -1;
-        return false;
+        return FindCell(cell => Mathf.Abs(screenPos.x - cell.anchor.position.x) <= halfCell
+            && Mathf.Abs(screenPos.y - cell.anchor.position.y) <= halfCell, out grid, out x, out y);
     }
 
     /// <summary>
@@ -178,15 +158,22 @@ public class SensorSwapUI : MonoBehaviour
     /// </summary>
     public bool TryGetSensorPlacement(Sensor sensor, out CellData[,] grid, out int x, out int y)
     {
-        // Rows are scanned from the top and each row from the left, so the first hit is the
-        // top-left cell.
+        return FindCell(cell => sensor != null && cell.sensor == sensor, out grid, out x, out y);
+    }
+
+    /// <summary>
+    /// The first matching cell; rows are scanned from the top and each row from the left, so for
+    /// a placed sensor the first hit is its top-left cell.
+    /// </summary>
+    private bool FindCell(Func<CellData, bool> match, out CellData[,] grid, out int x, out int y)
+    {
         foreach (CellData[,] candidate in grids)
         {
             for (int cy = 0; cy < candidate.GetLength(1); cy++)
             {
                 for (int cx = 0; cx < candidate.GetLength(0); cx++)
                 {
-                    if (sensor != null && candidate[cx, cy].sensor == sensor)
+                    if (match(candidate[cx, cy]))
                     {
                         grid = candidate;
                         x = cx;

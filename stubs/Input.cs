@@ -217,19 +217,9 @@ namespace UnityEngine.InputSystem
 
         public KeyControl this[Key key] => keys[(int)key];
         public AnyKeyControl anyKey { get; } = new AnyKeyControl();
-        public KeyControl wKey => this[Key.W];
-        public KeyControl aKey => this[Key.A];
-        public KeyControl sKey => this[Key.S];
-        public KeyControl dKey => this[Key.D];
         public KeyControl eKey => this[Key.E];
-        public KeyControl spaceKey => this[Key.Space];
         public KeyControl tabKey => this[Key.Tab];
         public KeyControl enterKey => this[Key.Enter];
-        public KeyControl escapeKey => this[Key.Escape];
-        public KeyControl upArrowKey => this[Key.UpArrow];
-        public KeyControl downArrowKey => this[Key.DownArrow];
-        public KeyControl leftArrowKey => this[Key.LeftArrow];
-        public KeyControl rightArrowKey => this[Key.RightArrow];
     }
 
     /// <summary>Always present; position in screen pixels.</summary>
