@@ -15,11 +15,9 @@ namespace UnityEngine
         Vector3? movePosition;
         Quaternion? moveRotation;
         public Vector3 linearVelocity { get; set; }
-        public Vector3 velocity { get => linearVelocity; set => linearVelocity = value; }
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
         public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
         public RigidbodyInterpolation interpolation { get; set; }
         public Vector3 centerOfMass { get; set; }
         public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
@@ -125,24 +123,19 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
         internal override Bounds LocalBox() => sharedMesh != null ? sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.zero);
     }
 
     public struct RaycastHit
     {
         public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
         public float distance { get; internal set; }
         public Collider collider { get; internal set; }
-        public Transform transform => collider?.transform;
-        public Rigidbody rigidbody => collider?.attachedRigidbody;
     }
 
     public struct ContactPoint
     {
         public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
     }
 
     /// <summary>Never sent (no collision response), but the game's helpers read it.</summary>
@@ -151,8 +144,6 @@ namespace UnityEngine
         public Vector3 relativeVelocity { get; internal set; }
         public Vector3 impulse { get; internal set; }
         public ContactPoint[] contacts { get; internal set; } = new ContactPoint[0];
-        public Collider collider { get; internal set; }
-        public GameObject gameObject => collider?.gameObject;
     }
 
     public struct LayerMask
@@ -162,19 +153,11 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask) => mask.value;
         public static implicit operator LayerMask(int intVal) => new LayerMask { value = intVal };
         public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(names, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < names.Length ? names[layer] : "";
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) mask |= 1 << l; }
-            return mask;
-        }
     }
 
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = ~0;
         public static bool queriesHitTriggers { get; set; } = true;
 
         public static void IgnoreCollision(Collider a, Collider b, bool ignore = true)
@@ -182,7 +165,6 @@ namespace UnityEngine
             var key = PhysicsWorld.Key(a, b);
             if (ignore) PhysicsWorld.ignored.Add(key); else PhysicsWorld.ignored.Remove(key);
         }
-        public static bool GetIgnoreCollision(Collider a, Collider b) => PhysicsWorld.ignored.Contains(PhysicsWorld.Key(a, b));
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
@@ -199,36 +181,29 @@ namespace UnityEngine
             foreach (Collider c in PhysicsWorld.Active())
             {
                 if ((layerMask & (1 << c.gameObject.layer)) == 0 || (c.isTrigger && !triggers)) continue;
-                if (!Slab(c.bounds, origin, dir, out float t, out Vector3 normal) || t > maxDistance || t >= best) continue;
+                if (!Slab(c.bounds, origin, dir, out float t) || t > maxDistance || t >= best) continue;
                 best = t;
-                hitInfo = new RaycastHit { point = origin + dir * t, normal = normal, distance = t, collider = c };
+                hitInfo = new RaycastHit { point = origin + dir * t, distance = t, collider = c };
             }
             return hitInfo.collider != null;
         }
 
         /// <summary>Ray against a box; a ray that starts inside the box does not hit it.</summary>
-        static bool Slab(Bounds b, Vector3 o, Vector3 d, out float tHit, out Vector3 normal)
+        static bool Slab(Bounds b, Vector3 o, Vector3 d, out float tHit)
         {
             float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
-            normal = Vector3.zero; tHit = 0f;
-            Vector3 entryNormal = Vector3.zero;
+            tHit = 0f;
             for (int axis = 0; axis < 3; axis++)
             {
                 float origin = o[axis], dirA = d[axis], lo = b.min[axis], hi = b.max[axis];
                 if (Mathf.Abs(dirA) < 1e-8f) { if (origin < lo || origin > hi) return false; continue; }
                 float t1 = (lo - origin) / dirA, t2 = (hi - origin) / dirA;
-                float near = Mathf.Min(t1, t2), far = Mathf.Max(t1, t2);
-                if (near > tMin)
-                {
-                    tMin = near;
-                    entryNormal = Vector3.zero;
-                    entryNormal[axis] = dirA > 0 ? -1f : 1f;
-                }
-                tMax = Mathf.Min(tMax, far);
+                tMin = Mathf.Max(tMin, Mathf.Min(t1, t2));
+                tMax = Mathf.Min(tMax, Mathf.Max(t1, t2));
                 if (tMin > tMax) return false;
             }
             if (tMin < 0f) return false;
-            tHit = tMin; normal = entryNormal;
+            tHit = tMin;
             return true;
         }
     }

@@ -50,19 +50,8 @@ namespace UnityEngine
             return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
         }
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRotation = localRotation * q;
-            else rotation = q * rotation;
-        }
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-        public void Translate(Vector3 v) => position += rotation * v;
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-        public void LookAt(Vector3 target) { Vector3 d = target - position; if (d != Vector3.zero) rotation = Quaternion.LookRotation(d); }
+        /// <summary>Rotates about the object's own axes.</summary>
+        public void Rotate(float x, float y, float z) => localRotation = localRotation * Quaternion.Euler(new Vector3(x, y, z));
 
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
@@ -82,9 +71,6 @@ namespace UnityEngine
             }
             StandIn.ActiveChanged(gameObject, wasActive);
         }
-        public void SetAsLastSibling() { if (parentValue == null) return; parentValue.children.Remove(this); parentValue.children.Add(this); }
-        public void SetAsFirstSibling() { if (parentValue == null) return; parentValue.children.Remove(this); parentValue.children.Insert(0, this); }
-        public int GetSiblingIndex() => parentValue == null ? 0 : parentValue.children.IndexOf(this);
 
         internal virtual void CopyFrom(Transform t)
         {
@@ -100,8 +86,6 @@ namespace UnityEngine
         }
     }
 
-    public enum Space { World, Self }
-
     /// <summary>Keeps sizeDelta, anchors, pivot and anchoredPosition; its local position follows them
     /// inside a parent RectTransform, so on a screen-space overlay canvas world position is screen pixels.</summary>
     public sealed class RectTransform : Transform
@@ -112,7 +96,6 @@ namespace UnityEngine
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
         public Vector2 anchoredPosition { get => anchored; set => anchored = new Vector3(value.x, value.y, anchored.z); }
-        public Vector3 anchoredPosition3D { get => anchored; set => anchored = value; }
 
         RectTransform ParentRect => parent as RectTransform;
         Vector2 AnchorReference()
@@ -137,9 +120,6 @@ namespace UnityEngine
                 return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
             }
         }
-        public void SetSizeWithCurrentAnchors(RectTransform.Axis axis, float size)
-            => sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
-        public enum Axis { Horizontal, Vertical }
 
         internal override void CopyFrom(Transform t)
         {
@@ -154,9 +134,5 @@ namespace UnityEngine
         public float x, y, width, height;
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
         public Vector2 size => new Vector2(width, height);
-        public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
-        public Vector2 min => new Vector2(x, y);
-        public Vector2 max => new Vector2(x + width, y + height);
-        public bool Contains(Vector2 p) => p.x >= x && p.x < x + width && p.y >= y && p.y < y + height;
     }
 }
