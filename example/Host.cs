@@ -24,13 +24,10 @@ public class Host
 
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
     readonly TextWriter output;
-    AudioManager hookedAudio;   // whose OnVoiceLinePlayed this host listens to
 
     public Host(TextWriter output)
     {
         this.output = output ?? TextWriter.Null;
-        current = this;
-        HookAudio();
     }
 
     /// <summary>Runs one command line.</summary>
@@ -38,7 +35,6 @@ public class Host
     {
         List<string> words = Split(line ?? "");
         if (words.Count == 0 || words[0].StartsWith("#")) return;
-        HookAudio();
         string cmd = words[0].ToLowerInvariant();
         var args = words.Skip(1).ToList();
         try
@@ -64,7 +60,6 @@ public class Host
         }
         catch (UsageException e) { output.WriteLine(e.Message); }
         catch (Exception e) { output.WriteLine($"'{line.Trim()}' failed: {e.GetType().Name}: {e.Message}"); }
-        HookAudio();
     }
 
     sealed class UsageException : Exception { public UsageException(string m) : base(m) { } }
@@ -315,8 +310,6 @@ public class Host
 
     void Listen()
     {
-        ScanOneShots();
-        double now = Time.unscaledTime;
         var lines = new List<string>();
         foreach (GameObject go in Ordered())
         {
@@ -324,11 +317,8 @@ public class Host
             foreach (AudioSource s in go.GetComponents<AudioSource>())
             {
                 if (!s.enabled || !s.isPlaying) continue;
-                AudioClip main = PlayingClip(s);
-                string clip = main != null && main == s.clip ? main.name + (s.loop ? " (loop)" : "") : "";
-                if (sounds.TryGetValue(s, out var shot) && shot.end > now) clip += (clip.Length > 0 ? " + one-shot " : "one-shot ") + shot.name;
-                if (clip.Length == 0) clip = "one-shot";
-                lines.Add($"source {SourceName(s)}: {clip} volume {F(s.volume)}{(s.pitch != 1f ? $" pitch {F(s.pitch)}" : "")}");
+                string clips = string.Join(" + ", s.StandInPlaying.Select(p => p.oneShot ? "one-shot " + p.clip.name : p.clip.name + (s.loop ? " (loop)" : "")));
+                lines.Add($"source {SourceName(s)}: {clips} volume {F(s.volume)}{(s.pitch != 1f ? $" pitch {F(s.pitch)}" : "")}");
             }
             foreach (AudioLowPassFilter f in go.GetComponents<AudioLowPassFilter>())
                 lines.Add($"low-pass {go.name}: cutoff {F(f.cutoffFrequency)} Hz{(f.enabled ? "" : " (off)")}");
@@ -339,71 +329,15 @@ public class Host
     }
 
     /// <summary>The object's name; the AudioManager's own two sources are told apart.</summary>
-    string SourceName(AudioSource s)
-    {
-        if (hookedAudio != null && s.gameObject == hookedAudio.gameObject)
-        {
-            if (StandIn.Get(hookedAudio, "voiceSource") as AudioSource == s) return s.gameObject.name + " (voice)";
-            if (StandIn.Get(hookedAudio, "sfxSource") as AudioSource == s) return s.gameObject.name + " (sfx)";
-        }
-        return s.gameObject.name;
-    }
-
-    /// <summary>The clip started by Play, if the stand-in keeps it (one-shots are not kept by clip).</summary>
-    static AudioClip PlayingClip(AudioSource s)
-    {
-        try { return StandIn.Get(s, "playingClip") as AudioClip; }
-        catch (MissingMemberException) { return s.clip; }
-    }
-
-    // One-shots are not kept by clip in the stand-in, so the names come from the AudioManager: its log line
-    // for each SFX and its OnVoiceLinePlayed event; at the end of each frame (and on `listen`) a source whose
-    // one-shot end time grew takes the next waiting name.
-    static Host current;
-    static Host()
-    {
-        StandIn.Logged += line => current?.OnLog(line);
-        StandIn.AfterUpdate += () => current?.ScanOneShots();
-    }
-
-    readonly Queue<string> pendingSfx = new Queue<string>(), pendingVoice = new Queue<string>();
-    readonly Dictionary<AudioSource, (string name, double end)> sounds = new Dictionary<AudioSource, (string, double)>();
-
-    void OnLog(string line)
-    {
-        const string marker = "AudioManager: SFX played: '";
-        int i = line.IndexOf(marker, StringComparison.Ordinal);
-        if (i >= 0) pendingSfx.Enqueue(line.Substring(i + marker.Length).TrimEnd('.').TrimEnd('\''));
-    }
-
-    void HookAudio()
+    static string SourceName(AudioSource s)
     {
         AudioManager audio = AudioManager.Instance;
-        if (audio == null || ReferenceEquals(audio, hookedAudio)) return;
-        hookedAudio = audio;
-        audio.OnVoiceLinePlayed += (name, transcription, seconds) => { if (current == this) pendingVoice.Enqueue($"{name} \"{transcription}\""); };
-    }
-
-    static double OneShotEnd(AudioSource s)
-    {
-        try { return Convert.ToDouble(StandIn.Get(s, "oneShotsEnd"), Inv); }
-        catch (MissingMemberException) { return 0; }
-    }
-
-    void ScanOneShots()
-    {
-        AudioSource voice = hookedAudio != null ? StandIn.Get(hookedAudio, "voiceSource") as AudioSource : null;
-        foreach (AudioSource s in Object.FindObjectsOfType<AudioSource>())
+        if (audio != null && s.gameObject == audio.gameObject)
         {
-            double end = OneShotEnd(s);
-            double known = sounds.TryGetValue(s, out var had) ? had.end : 0;
-            if (end <= known + 1e-9) continue;
-            Queue<string> names = s == voice ? pendingVoice : pendingSfx;
-            sounds[s] = (names.Count > 0 ? names.Dequeue() : "?", end);
+            if (StandIn.Get(audio, "voiceSource") as AudioSource == s) return s.gameObject.name + " (voice)";
+            if (StandIn.Get(audio, "sfxSource") as AudioSource == s) return s.gameObject.name + " (sfx)";
         }
-        pendingSfx.Clear();
-        pendingVoice.Clear();
-        foreach (AudioSource gone in sounds.Keys.Where(k => k == null).ToList()) sounds.Remove(gone);
+        return s.gameObject.name;
     }
 
     // ---------- finding objects ----------

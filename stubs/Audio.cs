@@ -2,6 +2,8 @@
 // real audio; a source "plays" for the clip's length over its pitch in unscaled time, a loop until
 // stopped) — written from the game's callers.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Audio;
 
 namespace UnityEngine
@@ -47,9 +49,10 @@ namespace UnityEngine
         public bool bypassListenerEffects;
         public bool bypassReverbZones;
 
-        // what is playing: the main clip (started by Play) and the one-shots (the latest end time)
+        // what is playing: the main clip (started by Play) and the one-shots with their end times
         AudioClip playingClip;
-        double playStart, playDuration, oneShotsEnd;
+        double playStart, playDuration;
+        List<(AudioClip clip, double end)> oneShots = new List<(AudioClip, double)>();
 
         static double Now => Time.unscaledTime;
         static double Duration(AudioClip c, float pitch) => c.length / Math.Abs((double)pitch);
@@ -59,10 +62,15 @@ namespace UnityEngine
             get
             {
                 if (!isActiveAndEnabled) { Stop(); return false; }
-                bool main = playingClip != null && playingClip == clip && (loop || Now < playStart + playDuration - 1e-5);
-                return main || Now < oneShotsEnd - 1e-5;
+                return MainPlaying || oneShots.Any(s => Now < s.end - 1e-5);
             }
         }
+        bool MainPlaying => playingClip != null && playingClip == clip && (loop || Now < playStart + playDuration - 1e-5);
+
+        /// <summary>For the host: the clip started by Play and each one-shot, while they play.</summary>
+        public IEnumerable<(AudioClip clip, bool oneShot)> StandInPlaying
+            => (isPlaying && MainPlaying ? new[] { (playingClip, false) } : new (AudioClip, bool)[0])
+                .Concat(oneShots.Where(s => Now < s.end - 1e-5).Select(s => (s.clip, true)));
 
         public void Play()
         {
@@ -78,14 +86,15 @@ namespace UnityEngine
         {
             if (clip == null) { Debug.LogWarning("PlayOneShot was called with a null AudioClip."); return; }
             if (!isActiveAndEnabled) { Debug.LogWarning("Can not play a disabled audio source"); return; }
-            oneShotsEnd = Math.Max(oneShotsEnd, Now + Duration(clip, pitch));
+            oneShots.RemoveAll(s => Now >= s.end - 1e-5);
+            oneShots.Add((clip, Now + Duration(clip, pitch)));
         }
 
         /// <summary>Stops the clip and every one-shot.</summary>
         public void Stop()
         {
             playingClip = null;
-            oneShotsEnd = 0;
+            oneShots.Clear();
         }
     }
 
