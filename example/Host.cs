@@ -274,8 +274,7 @@ public class Host
                         lines.Add($"raw    {go.name} {pos}: texture {TextureName(r.texture)} color {Col(r.color)}");
                         break;
                     case Image i when i.enabled:
-                        string fill = Optional(i, "fillAmount") is float f ? $" fill {F(f)}" : "";
-                        lines.Add($"image  {go.name} {pos}: sprite {(i.sprite != null ? i.sprite.name : "none")} color {Col(i.color)}{fill}");
+                        lines.Add($"image  {go.name} {pos}: sprite {(i.sprite != null ? i.sprite.name : "none")} color {Col(i.color)}");
                         break;
                     case CanvasGroup g when g.enabled:
                         lines.Add($"group  {go.name}: alpha {F(g.alpha)}{(g.interactable ? "" : " not interactable")}");
@@ -380,13 +379,6 @@ public class Host
     static string V(Vector3 v) => $"({F(v.x)}, {F(v.y)}, {F(v.z)})";
     static string Pixel(Vector3 p) => $"@({Math.Round(p.x)},{Math.Round(p.y)})";
     static string Col(Color c) => $"({F(c.r)}, {F(c.g)}, {F(c.b)}, {F(c.a)})";
-
-    static object Optional(object o, string member)
-    {
-        PropertyInfo p = o.GetType().GetProperty(member, BindingFlags.Public | BindingFlags.Instance);
-        if (p != null) return p.GetValue(o);
-        return o.GetType().GetField(member, BindingFlags.Public | BindingFlags.Instance)?.GetValue(o);
-    }
 
     static string Describe(object o)
     {

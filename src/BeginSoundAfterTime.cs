@@ -103,6 +103,7 @@ public class BeginSoundAfterTime : MonoBehaviour
         }
 
         chainIndex++;
+        PlayNextChainedVoiceLine();
     }
 
     private void PlayNextChainedVoiceLine()

@@ -8,7 +8,7 @@ using UnityEngine.Audio;
 
 namespace UnityEngine
 {
-    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
+    public enum AudioRolloffMode { Logarithmic }
 
     /// <summary>A silent clip: only a name and a length.</summary>
     public class AudioClip : Object
@@ -16,14 +16,13 @@ namespace UnityEngine
         AudioClip() { }
         public float length => frequency > 0 ? (float)samples / frequency : 0f;
         public int samples { get; private set; }
-        public int channels { get; private set; }
         public int frequency { get; private set; }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
             if (lengthSamples < 0 || channels <= 0 || frequency <= 0)
                 throw new ArgumentException("AudioClip.Create: bad length, channels or frequency");
-            return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+            return new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
         }
     }
 
@@ -81,7 +80,6 @@ namespace UnityEngine
             playDuration = Duration(clip, pitch);
         }
 
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             if (clip == null) { Debug.LogWarning("PlayOneShot was called with a null AudioClip."); return; }

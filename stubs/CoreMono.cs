@@ -58,8 +58,6 @@ namespace UnityEngine
             return StartCoroutine((IEnumerator)m.Invoke(this, null));
         }
         public void StopCoroutine(Coroutine routine) { if (routine != null) Coroutines.Stop(c => c == routine); }
-        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(c => c.owner == this && c.Started(routine));
-        public void StopCoroutine(string methodName) => Coroutines.Stop(c => c.owner == this && c.methodName == methodName);
         public void StopAllCoroutines() => Coroutines.Stop(c => c.owner == this);
     }
 
@@ -104,20 +102,14 @@ namespace UnityEngine
     {
         internal readonly MonoBehaviour owner;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        internal readonly string methodName;
-        readonly IEnumerator first;
         internal Func<bool> waitingFor;
         internal bool done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            first = routine;
             stack.Push(routine);
-            string typeName = routine.GetType().Name; // compiler names iterators "<Method>d__N"
-            methodName = typeName.StartsWith("<") ? typeName.Substring(1, typeName.IndexOf('>') - 1) : null;
         }
-        internal bool Started(IEnumerator routine) => ReferenceEquals(first, routine) || stack.Contains(routine);
 
         /// <summary>Runs until the next yield that waits; false once finished.</summary>
         internal void Step()

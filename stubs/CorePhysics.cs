@@ -7,8 +7,8 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum RigidbodyInterpolation { None, Interpolate }
+    public enum QueryTriggerInteraction { UseGlobal, Ignore }
 
     public class Rigidbody : Component
     {
@@ -129,7 +129,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point { get; internal set; }
-        public float distance { get; internal set; }
         public Collider collider { get; internal set; }
     }
 
@@ -175,15 +174,14 @@ namespace UnityEngine
         {
             hitInfo = default;
             Vector3 dir = direction.normalized;
-            bool triggers = queryTriggerInteraction == QueryTriggerInteraction.Collide
-                || (queryTriggerInteraction == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+            bool triggers = queryTriggerInteraction == QueryTriggerInteraction.UseGlobal && queriesHitTriggers;
             float best = float.PositiveInfinity;
             foreach (Collider c in PhysicsWorld.Active())
             {
                 if ((layerMask & (1 << c.gameObject.layer)) == 0 || (c.isTrigger && !triggers)) continue;
                 if (!Slab(c.bounds, origin, dir, out float t) || t > maxDistance || t >= best) continue;
                 best = t;
-                hitInfo = new RaycastHit { point = origin + dir * t, distance = t, collider = c };
+                hitInfo = new RaycastHit { point = origin + dir * t, collider = c };
             }
             return hitInfo.collider != null;
         }

@@ -8,7 +8,7 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public enum Ease { Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic, InBack, OutBack, InOutBack }
+    public enum Ease { Linear, InOutSine, OutQuad, OutCubic, InBack, OutBack }
     public enum LoopType { Restart, Yoyo }
     public enum RotateMode { Fast, LocalAxisAdd }
 
@@ -175,28 +175,18 @@ namespace DG.Tweening
     /// <summary>Standard easing curves (Robert Penner's equations), on t in 0..1.</summary>
     internal static class Easing
     {
-        const float C1 = 1.70158f, C2 = C1 * 1.525f, C3 = C1 + 1f, PI = MathF.PI;
+        const float C1 = 1.70158f, C3 = C1 + 1f, PI = MathF.PI;
 
         internal static float Evaluate(Ease e, float t)
         {
             switch (e)
             {
                 case Ease.Linear: return t;
-                case Ease.InSine: return 1f - MathF.Cos(t * PI / 2f);
-                case Ease.OutSine: return MathF.Sin(t * PI / 2f);
                 case Ease.InOutSine: return -(MathF.Cos(PI * t) - 1f) / 2f;
-                case Ease.InQuad: return t * t;
                 case Ease.OutQuad: return 1f - (1f - t) * (1f - t);
-                case Ease.InOutQuad: return t < 0.5f ? 2f * t * t : 1f - MathF.Pow(-2f * t + 2f, 2f) / 2f;
-                case Ease.InCubic: return t * t * t;
                 case Ease.OutCubic: return 1f - MathF.Pow(1f - t, 3f);
-                case Ease.InOutCubic: return t < 0.5f ? 4f * t * t * t : 1f - MathF.Pow(-2f * t + 2f, 3f) / 2f;
                 case Ease.InBack: return C3 * t * t * t - C1 * t * t;
                 case Ease.OutBack: return 1f + C3 * MathF.Pow(t - 1f, 3f) + C1 * MathF.Pow(t - 1f, 2f);
-                case Ease.InOutBack:
-                    return t < 0.5f
-                        ? MathF.Pow(2f * t, 2f) * ((C2 + 1f) * 2f * t - C2) / 2f
-                        : (MathF.Pow(2f * t - 2f, 2f) * ((C2 + 1f) * (t * 2f - 2f) + C2) + 2f) / 2f;
                 default: return t;
             }
         }

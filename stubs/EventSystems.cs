@@ -19,6 +19,6 @@ namespace UnityEngine.EventSystems
         /// <summary>Screen position of the pointer (pixels).</summary>
         public Vector2 position { get; set; }
         /// <summary>The camera of the pressed UI; null on a screen-space overlay canvas.</summary>
-        public Camera pressEventCamera { get; set; }
+        public Camera pressEventCamera { get; }
     }
 }

@@ -97,7 +97,7 @@ namespace UnityEngine
         }
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {
@@ -105,12 +105,7 @@ namespace UnityEngine
         public static bool visible { get => InputState.cursorVisible; set => InputState.cursorVisible = value; }
     }
 
-    public enum KeyCode
-    {
-        None, Tab, Return, Escape, Space, UpArrow, DownArrow, RightArrow, LeftArrow,
-        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z
-    }
+    public enum KeyCode { Escape, Space }
 
     /// <summary>The legacy input manager: raw axes (-1, 0 or 1) from WASD/arrows; "Mouse X/Y" are the
     /// pointer's movement since last frame in pixels times 0.1 (the input manager's default sensitivity).</summary>
@@ -138,22 +133,13 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => InputState.keys[(int)ToKey(key)];
         public static bool GetKeyDown(KeyCode key) { int i = (int)ToKey(key); return InputState.keys[i] && !InputState.lastKeys[i]; }
-        public static bool GetKeyUp(KeyCode key) { int i = (int)ToKey(key); return !InputState.keys[i] && InputState.lastKeys[i]; }
 
         static Key ToKey(KeyCode code)
         {
-            if (code >= KeyCode.A && code <= KeyCode.Z) return Key.A + (code - KeyCode.A);
-            if (code >= KeyCode.Alpha0 && code <= KeyCode.Alpha9) return Key.Digit0 + (code - KeyCode.Alpha0);
             switch (code)
             {
-                case KeyCode.Tab: return Key.Tab;
-                case KeyCode.Return: return Key.Enter;
                 case KeyCode.Escape: return Key.Escape;
                 case KeyCode.Space: return Key.Space;
-                case KeyCode.UpArrow: return Key.UpArrow;
-                case KeyCode.DownArrow: return Key.DownArrow;
-                case KeyCode.RightArrow: return Key.RightArrow;
-                case KeyCode.LeftArrow: return Key.LeftArrow;
             }
             throw new ArgumentException("No key for KeyCode " + code);
         }
@@ -172,13 +158,11 @@ namespace UnityEngine.InputSystem.Controls
         internal virtual bool Before => before[index];
         public bool isPressed => Now;
         public bool wasPressedThisFrame => Now && !Before;
-        public bool wasReleasedThisFrame => !Now && Before;
     }
 
     public class KeyControl : ButtonControl
     {
-        internal KeyControl(Key key) : base(InputState.keys, InputState.lastKeys, (int)key) { keyCode = key; }
-        public Key keyCode { get; }
+        internal KeyControl(Key key) : base(InputState.keys, InputState.lastKeys, (int)key) { }
     }
 
     /// <summary>Pressed while any key is down.</summary>
@@ -234,7 +218,7 @@ namespace UnityEngine.InputSystem
         public ButtonControl middleButton { get; } = new ButtonControl(InputState.buttons, InputState.lastButtons, 2);
     }
 
-    public enum InputActionType { Value, Button, PassThrough }
+    public enum InputActionType { Button }
 
     /// <summary>A button-like action: pressed while any of its bound controls is; `performed` is raised
     /// in the input step of the frame in which it goes from released to pressed while enabled.</summary>
@@ -243,15 +227,8 @@ namespace UnityEngine.InputSystem
         readonly List<ButtonControl> controls = new List<ButtonControl>();
         bool wasPressed;
 
-        public InputAction(string name = null, InputActionType type = InputActionType.Value, string binding = null)
-        {
-            this.name = name;
-            this.type = type;
-            if (binding != null) AddBinding(binding);
-        }
+        public InputAction(string name, InputActionType type) { }
 
-        public string name { get; }
-        public InputActionType type { get; }
         public bool enabled { get; private set; }
         public event Action<CallbackContext> performed;
 
@@ -305,15 +282,9 @@ namespace UnityEngine.InputSystem
             bool pressed = ControlsPressed();
             bool rose = pressed && !wasPressed;
             wasPressed = pressed;
-            if (rose) performed?.Invoke(new CallbackContext(this));
+            if (rose) performed?.Invoke(new CallbackContext());
         }
 
-        public struct CallbackContext
-        {
-            internal CallbackContext(InputAction action) { this.action = action; }
-            public InputAction action { get; }
-            public bool performed => true;
-            public bool ReadValueAsButton() => action != null && action.IsPressed();
-        }
+        public struct CallbackContext { }
     }
 }

@@ -13,8 +13,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
         public RenderTexture targetTexture;
 
         /// <summary>The first enabled camera on an active object tagged "MainCamera".</summary>
@@ -49,25 +47,17 @@ namespace UnityEngine
         public virtual int height { get; set; }
     }
 
-    public enum RenderTextureFormat { ARGB32, Depth, ARGBHalf, Default }
+    public enum RenderTextureFormat { ARGB32 }
 
     public class RenderTexture : Texture
     {
-        bool created;
-
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             this.width = width;
             this.height = height;
-            this.depth = depth;
-            this.format = format;
         }
 
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
-        public bool Create() { created = true; return true; }
-        public void Release() => created = false;
-        public bool IsCreated() => created;
+        public bool Create() { return true; }
     }
 
     /// <summary>A blank sprite with a name.</summary>
@@ -82,10 +72,7 @@ namespace UnityEngine
     public class MaterialPropertyBlock
     {
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        public bool isEmpty => floats.Count == 0;
         public void SetFloat(string name, float value) => floats[name] = value;
-        public float GetFloat(string name) => floats.TryGetValue(name, out float v) ? v : 0f;
-        public void Clear() => floats.Clear();
         internal void CopyFrom(MaterialPropertyBlock other)
         {
             floats.Clear();
@@ -95,7 +82,6 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled = true;
         MaterialPropertyBlock block;
 
         /// <summary>World box of a unit cube at the transform, scaled by lossyScale and turned by its rotation.</summary>
@@ -120,7 +106,6 @@ namespace UnityEngine
 
         /// <summary>Fills dest with the values last set on this renderer.</summary>
         public void GetPropertyBlock(MaterialPropertyBlock dest) => dest.CopyFrom(block);
-        public bool HasPropertyBlock() => block != null && !block.isEmpty;
     }
 
     public class MeshRenderer : Renderer { }
@@ -140,7 +125,6 @@ namespace UnityEngine
 
         public int positionCount
         {
-            get => points.Length;
             set => Array.Resize(ref points, Math.Max(0, value));
         }
 
@@ -178,11 +162,7 @@ namespace UnityEngine
             set { verts = value != null ? (Vector3[])value.Clone() : new Vector3[0]; RecalculateBounds(); }
         }
 
-        public int[] triangles
-        {
-            get => (int[])tris.Clone();
-            set => tris = value != null ? (int[])value.Clone() : new int[0];
-        }
+        public int[] triangles => (int[])tris.Clone();
 
         public Bounds bounds { get; set; }
 

@@ -13,7 +13,7 @@ namespace UnityEngine
 
         public float alpha { get => m_Alpha; set => m_Alpha = value; }
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
-        public bool blocksRaycasts { get => m_BlocksRaycasts; set => m_BlocksRaycasts = value; }
+        public bool blocksRaycasts { set => m_BlocksRaycasts = value; }
     }
 
     public static class RectTransformUtility

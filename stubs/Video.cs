@@ -31,7 +31,6 @@ namespace UnityEngine.Video
         public bool isLooping;
         public float playbackSpeed = 1f;
 
-        public event EventHandler prepareCompleted;
         public event EventHandler loopPointReached;
 
         bool preparing, playing;
@@ -74,7 +73,6 @@ namespace UnityEngine.Video
             {
                 preparing = false;
                 isPrepared = true;
-                prepareCompleted?.Invoke(this);
             }
             if (!playing || clip == null) { playing = false; Live.Remove(this); return; }
             if (!isActiveAndEnabled || Time.frameCount == playFrame) return;
