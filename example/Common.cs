@@ -19,7 +19,8 @@ public static class Scenes
     /// Made first in every scene; from the second scene on the copies remove themselves (their Awake says so).</summary>
     public static void Persistent()
     {
-        new GameObject("GameManager").AddComponent<GameManager>();
+        // each level's scene file holds its own level index (Level1 is 0), as the menu sets it when it starts one
+        new GameObject("GameManager").AddComponent<GameManager>().currentLevel = UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex - 1;
 
         var audio = new GameObject("AudioManager").AddComponent<AudioManager>();
         StandIn.Set(audio, "library", Library());

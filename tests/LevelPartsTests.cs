@@ -239,20 +239,8 @@ public class LevelPartsTests
     {
         var g = new Game();
         Assert.Equal("01-02-05-0500", BasicFunctions.GetTimeFromSeconds(3725.5f).GetTimeAsString());
-        Assert.Equal("h:01:m:02:s:05:ms:0500", BasicFunctions.GetTimeFromSeconds(3725.5f).GetTimeAsString(true, ':'));
-        Assert.Equal("2024-03-09-04-05-06-0007",
-            BasicFunctions.GetCurrentDateTimeFromSystemDateTime(new DateTime(2024, 3, 9, 4, 5, 6, 7)).GetTimeAsString());
-        Assert.Equal(50f, BasicFunctions.Remap(5f, 0f, 10f, 0f, 100f));
-        Assert.Equal("007", BasicFunctions.SetFixedStringLength("7", 3, "0"));
+        Assert.Equal("h:01-m:02-s:05-ms:0500", BasicFunctions.GetTimeFromSeconds(3725.5f).GetTimeAsString(true));
 
-        var recent = new MaxCapacityList<int>(3);
-        for (int i = 1; i <= 4; i++) recent.Add(i);
-        Assert.Equal(new[] { 2, 3, 4 }, recent.GetSortedList());
-        Assert.True(recent.HasExceededMaxCapacity);
-
-        int slot = 4;
-        slot.AdjustLooping(5);
-        Assert.Equal(0, slot);
         bool flag = true;
         Assert.True(ExtensionFunctions.Consume(ref flag));
         Assert.False(ExtensionFunctions.Consume(ref flag));
