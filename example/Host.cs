@@ -174,7 +174,8 @@ public class Host
     static bool TryConvert(string s, Type t, out object value)
     {
         value = null;
-        if (t == typeof(string)) { value = s; return true; }
+        if (s == "null" && !t.IsValueType) return true;
+        if (t == typeof(string) || t == typeof(object)) { value = s; return true; }
         if (t == typeof(int) && int.TryParse(s, NumberStyles.Integer, Inv, out int i)) { value = i; return true; }
         if (t == typeof(long) && long.TryParse(s, NumberStyles.Integer, Inv, out long l)) { value = l; return true; }
         if (t == typeof(float) && float.TryParse(s, NumberStyles.Float, Inv, out float f)) { value = f; return true; }
