@@ -11,28 +11,24 @@ namespace UnityEngine
     {
         internal bool awoken, started, enabledSent;
         internal readonly long order = StandIn.NextOrder();
-        internal int executionOrder => GetType().GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+        internal readonly int executionOrder;
+
+        protected MonoBehaviour() { executionOrder = GetType().GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0; }
 
         public static void print(object message) => Debug.Log(message);
 
-        internal bool Send(string message, params object[] args)
+        internal void Send(string message, params object[] args)
         {
-            MethodInfo m = Messages.Find(GetType(), message, args.Length);
-            if (m == null) return false;
-            try
-            {
-                object result = m.Invoke(this, args.Length == 0 ? null : args);
-                if (result is IEnumerator routine) StartCoroutine(routine);
-            }
-            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
-            return true;
+            if (Messages.Send(this, message, args) is IEnumerator routine) StartCoroutine(routine);
         }
+        internal void SendOnEnable() { if (enabledSent) return; enabledSent = true; Send("OnEnable"); }
+        internal void SendOnDisable() { if (!enabledSent) return; enabledSent = false; Send("OnDisable"); }
 
         internal void EnabledChanged()
         {
             if (!awoken || owner == null || !owner.activeInHierarchy) return;
-            if (enabled && !enabledSent) { enabledSent = true; Send("OnEnable"); }
-            else if (!enabled && enabledSent) { enabledSent = false; Send("OnDisable"); }
+            if (enabled) SendOnEnable();
+            else SendOnDisable();
         }
 
         public Coroutine StartCoroutine(IEnumerator routine)
@@ -76,11 +72,12 @@ namespace UnityEngine
             }
             return cache[(type, name, argCount)] = found;
         }
-        public static void Send(object target, string name)
+        /// <summary>Calls the message if the target has it; returns what it returned.</summary>
+        public static object Send(object target, string name, params object[] args)
         {
-            MethodInfo m = Find(target.GetType(), name, 0);
-            try { m?.Invoke(target, null); }
-            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+            MethodInfo m = Find(target.GetType(), name, args.Length);
+            try { return m?.Invoke(target, args.Length == 0 ? null : args); }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); return null; }
         }
     }
 

@@ -226,6 +226,7 @@ namespace UnityEngine
 
             List<Collider> all = Active();
             var bounds = all.ToDictionary(c => c, c => c.bounds);
+            var bodies = all.ToDictionary(c => c, c => c.attachedRigidbody);
             var now = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < all.Count; i++)
                 for (int j = i + 1; j < all.Count; j++)
@@ -233,8 +234,7 @@ namespace UnityEngine
                     Collider a = all[i], b = all[j];
                     if (!a.isTrigger && !b.isTrigger) continue;
                     if (a.gameObject == b.gameObject) continue;
-                    Rigidbody ra = a.attachedRigidbody, rbB = b.attachedRigidbody;
-                    if (ra != null && ra == rbB) continue;
+                    if (bodies[a] != null && bodies[a] == bodies[b]) continue;
                     if (ignored.Contains(Key(a, b)) || !bounds[a].Intersects(bounds[b])) continue;
                     now.Add(a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a));
                 }

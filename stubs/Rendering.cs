@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
@@ -189,17 +188,14 @@ namespace UnityEngine
     /// <summary>SetTrigger runs the action the host gave for that trigger (StandInOnTrigger), if any.</summary>
     public class Animator : Behaviour
     {
-        // per instance, so a clone starts with no actions of its own
-        static readonly ConditionalWeakTable<Animator, Dictionary<string, Action>> actions
-            = new ConditionalWeakTable<Animator, Dictionary<string, Action>>();
+        readonly Dictionary<string, Action> actions = new Dictionary<string, Action>();
 
         /// <summary>For the host: what plays when the trigger is set (e.g. the lid opening).</summary>
-        public void StandInOnTrigger(string trigger, Action action) => actions.GetOrCreateValue(this)[trigger] = action;
+        public void StandInOnTrigger(string trigger, Action action) => actions[trigger] = action;
 
         public void SetTrigger(string name)
         {
-            if (!isActiveAndEnabled) return;
-            if (actions.TryGetValue(this, out var map) && map.TryGetValue(name, out Action action)) action?.Invoke();
+            if (isActiveAndEnabled && actions.TryGetValue(name, out Action action)) action?.Invoke();
         }
     }
 
