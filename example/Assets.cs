@@ -14,24 +14,17 @@ public static class Assets
 
     /// <summary>A silent clip of the given length (44.1 kHz mono), registered by name; the same name gives the same clip.</summary>
     public static AudioClip Clip(string name, float seconds = 1f)
-    {
-        if (registry.TryGetValue(name, out Object found) && found is AudioClip clip && clip != null) return clip;
-        return Register(name, AudioClip.Create(name, Mathf.Max(0, (int)Math.Round(seconds * 44100f)), 1, 44100, false));
-    }
+        => Named(name, () => AudioClip.Create(name, Mathf.Max(0, (int)Math.Round(seconds * 44100f)), 1, 44100, false));
 
     /// <summary>A blank sprite with the given name.</summary>
-    public static Sprite Sprite(string name)
-    {
-        if (registry.TryGetValue(name, out Object found) && found is Sprite s && s != null) return s;
-        return Register(name, UnityEngine.Sprite.StandInCreate(name));
-    }
+    public static Sprite Sprite(string name) => Named(name, () => UnityEngine.Sprite.StandInCreate(name));
 
     /// <summary>A blank video clip of the given length.</summary>
-    public static VideoClip Video(string name, double seconds)
-    {
-        if (registry.TryGetValue(name, out Object found) && found is VideoClip v && v != null) return v;
-        return Register(name, VideoClip.StandInCreate(name, seconds));
-    }
+    public static VideoClip Video(string name, double seconds) => Named(name, () => VideoClip.StandInCreate(name, seconds));
+
+    /// <summary>The asset of that name and type if there is one, else a new one registered under the name.</summary>
+    static T Named<T>(string name, Func<T> make) where T : Object
+        => registry.TryGetValue(name, out Object found) && found is T asset && asset != null ? asset : Register(name, make());
 
     /// <summary>Keeps an asset under its name (and names it so when it has none).</summary>
     public static T Register<T>(string name, T asset) where T : Object
@@ -45,8 +38,6 @@ public static class Assets
     /// <summary>The registered asset of that name (case-insensitive), or null.</summary>
     public static Object Find(string name)
         => name != null && registry.TryGetValue(name, out Object o) && o != null ? o : null;
-
-    public static IEnumerable<KeyValuePair<string, Object>> All => registry;
 }
 
 /// <summary>The voice lines in the AudioLibrary: name, transcription (subtitle) and clip length in seconds.

@@ -32,12 +32,8 @@ public static class Scenes
         var player = transition.AddComponent<VideoPlayer>();
         player.playOnAwake = false;
         // its own overlay canvas, a child so that it survives scene loads with the manager
-        var canvasObject = new GameObject("Transition Canvas", typeof(RectTransform));
+        GameObject canvasObject = Canvas("Transition Canvas").gameObject;
         canvasObject.transform.SetParent(transition.transform, false);
-        canvasObject.AddComponent<Canvas>();
-        var canvasRect = (RectTransform)canvasObject.transform;
-        canvasRect.sizeDelta = new Vector2(ScreenWidth, ScreenHeight);
-        canvasRect.anchoredPosition = new Vector2(ScreenWidth / 2f, ScreenHeight / 2f);
         var video = UI("Transition Video", canvasObject.transform, Vector2.zero, new Vector2(ScreenWidth, ScreenHeight));
         video.AddComponent<RawImage>().color = Color.black;
         StandIn.Set(manager, "transitionVisuals", canvasObject);
@@ -103,12 +99,5 @@ public static class Scenes
 
     /// <summary>A screen-space overlay canvas root, 1920x1080 centred at (960,540): a child's world position is its screen pixel.</summary>
     public static Canvas Canvas(string name)
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        var canvas = go.AddComponent<Canvas>();
-        var rect = (RectTransform)go.transform;
-        rect.sizeDelta = new Vector2(ScreenWidth, ScreenHeight);
-        rect.anchoredPosition = new Vector2(ScreenWidth / 2f, ScreenHeight / 2f);
-        return canvas;
-    }
+        => UI(name, null, new Vector2(ScreenWidth / 2f, ScreenHeight / 2f), new Vector2(ScreenWidth, ScreenHeight)).AddComponent<Canvas>();
 }

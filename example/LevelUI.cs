@@ -176,9 +176,6 @@ public static class LevelUI
         return ui;
     }
 
-    /// <summary>No UI field refers to the robot; kept for the agreed interface.</summary>
-    public static void Wire(Parts ui, PlayerCharacterController player) { }
-
     // ---------- pieces ----------
 
     /// <summary>A UI object centred on a screen pixel.</summary>

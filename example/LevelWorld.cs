@@ -12,8 +12,8 @@ public static class LevelWorld
     public const float RobotTurnSpeed = 90f; // degrees/s, PlayerCharacterController.baseRotateSpeed
     public const string PlayerCulling = "PlayerCulling";
 
-    /// <summary>Builds the world; returns the robot's controller (for LevelUI.Wire).</summary>
-    public static PlayerCharacterController Build(LevelUI.Parts ui)
+    /// <summary>Builds the world; the robot's sensors take their screens from the UI's prefabs.</summary>
+    public static void Build(LevelUI.Parts ui)
     {
         // Templates (prefabs) live under an inactive holder; Instantiate clones them active.
         GameObject prefabs = new GameObject("LevelPrefabs");
@@ -70,8 +70,6 @@ public static class LevelWorld
 
         LaserBranch(52f);
         Objective(60f);
-
-        return player;
     }
 
     // ---------- the robot ----------
