@@ -99,9 +99,8 @@ public class BasicFunctions : MonoBehaviour
 
         float distanceSqr = segmentVector.sqrMagnitude;
         // This is the projection parameter along A to B on the XZ plane. When A and B share the
-        // same XZ position, distanceSqr is 0 and the division yields NaN or infinity before the
-        // clamp.
-        float t = Vector3.Dot(pointVector, segmentVector) / distanceSqr;
+        // same XZ position, there is no segment and the point counts as at A.
+        float t = distanceSqr > 0 ? Vector3.Dot(pointVector, segmentVector) / distanceSqr : 0;
 
         return Mathf.Clamp01(t);
     }
@@ -119,8 +118,8 @@ public class BasicFunctions : MonoBehaviour
             return value;
         }
 
-        // Rounding happens in multiples, so a negative refMutliple reverses the direction. For
-        // example, value 7 with multiple 5 gives 10, and with multiple -5 gives 5.
+        // The multiples of -5 are those of 5. For example, value 7 with multiple 5 or -5 gives 10.
+        refMutliple = Mathf.Abs(refMutliple);
         return Mathf.CeilToInt(value / refMutliple) * refMutliple;
     }
 
@@ -137,7 +136,8 @@ public class BasicFunctions : MonoBehaviour
             return value;
         }
 
-        // For example, value 7 with multiple 5 gives 5, and value -7 with multiple 5 gives -10.
+        // For example, value 7 with multiple 5 or -5 gives 5, and value -7 with multiple 5 gives -10.
+        refMutliple = Mathf.Abs(refMutliple);
         return Mathf.FloorToInt(value / refMutliple) * refMutliple; 
     }
 
@@ -293,14 +293,14 @@ public class BasicFunctions : MonoBehaviour
     public static int GetRandomInt(int lowerLimit, int upperLimit, bool IncludeUpperLimit = false)
     {
         // Random.Range is called with float arguments, so the upper limit can be returned only
-        // when IncludeUpperLimit is set and the roll lands exactly on it. The int cast truncates
-        // toward zero. For example, -2.5 becomes -2.
+        // when IncludeUpperLimit is set and the roll lands exactly on it. The roll is rounded
+        // down. For example, -2.5 becomes -3.
         if (Mathf.Approximately(lowerLimit,upperLimit)) {return lowerLimit; }
 
         float min = Mathf.Min(lowerLimit, upperLimit);
         float max = Mathf.Max(lowerLimit, upperLimit);
 
-        return (int)UnityEngine.Random.Range(min,IncludeUpperLimit ? max + 1 : max);
+        return Mathf.FloorToInt(UnityEngine.Random.Range(min,IncludeUpperLimit ? max + 1 : max));
     }
 
     /// <summary>
@@ -470,9 +470,8 @@ public class BasicFunctions : MonoBehaviour
 
         if (splitString.Length == 1)
         {
-            // This always joins with ".", even when splitChar is something else, and adds no
-            // decimals when desiredNumberOfDecimals is 0.
-            return addZerosIfRound ? splitString[0] + "." + GetStringXTimes("0", desiredNumberOfDecimals) : splitString[0] ; 
+            // Joins with splitChar; with 0 decimals the whole part stands alone.
+            return addZerosIfRound && desiredNumberOfDecimals > 0 ? splitString[0] + splitChar + GetStringXTimes("0", desiredNumberOfDecimals) : splitString[0] ; 
         }
 
         int lastIndex = splitString.Length - 1;
@@ -522,15 +521,14 @@ public class BasicFunctions : MonoBehaviour
     {
         float NewNumber = value;
 
-        // Negative values never reach the K or M branches. For example, 1500 gives "1.5K" and
-        // 2500000 gives "2.50M".
-        if (value >= 1000000) 
+        // For example, 1500 gives "1.5K", -2500000 gives "-2.50M".
+        if (value >= 1000000 || value <= -1000000) 
         {
             NewNumber /= 1000000;
 
             return NewNumber.ToString("F2") + "M";
         }
-        if (value >= 1000)
+        if (value >= 1000 || value <= -1000)
         {
             NewNumber /= 1000;
 
@@ -613,8 +611,8 @@ public class BasicFunctions : MonoBehaviour
         // Get the max point of the collider's bounds in world space
         Vector3 worldTopPoint = col.bounds.max;
 
-        // Transform the world point back to local space if the collider has a scaling or rotation
-        return col.transform.TransformPoint(worldTopPoint) - col.transform.position;
+        // Relative to the collider's position
+        return worldTopPoint - col.transform.position;
     }
 
     #endregion
@@ -689,9 +687,9 @@ public class BasicFunctions : MonoBehaviour
     {
         float HighestScale = GetHighestAbsoluteValueInV3(collider.gameObject.transform.lossyScale);
 
-        // The volume is multiplied by the largest scale once, not cubed. For example, radius 1
-        // with scale 2 gives about 8.38.
-        return (4f / 3f) * Mathf.PI * Mathf.Pow(collider.radius, 3) * HighestScale;
+        // The radius is scaled by the largest scale, then cubed. For example, radius 1 with scale 2
+        // gives about 33.51.
+        return (4f / 3f) * Mathf.PI * Mathf.Pow(collider.radius * HighestScale, 3);
     }
 
     public static float GetCapsuleColliderVolume(CapsuleCollider collider)
@@ -764,9 +762,7 @@ public class BasicFunctions : MonoBehaviour
             volume += SignedVolumeOfTriangle(p1, p2, p3);
         }
 
-        // Multiplying by the length of the scale vector, not the product of the scales, means
-        // scale (1,1,1) multiplies the volume by about 1.732.
-        return Mathf.Abs(volume* transformScale.magnitude);
+        return Mathf.Abs(volume * transformScale.x * transformScale.y * transformScale.z);
     }
 
     private static float SignedVolumeOfTriangle(Vector3 p1, Vector3 p2, Vector3 p3)
@@ -818,9 +814,8 @@ public class BasicFunctions : MonoBehaviour
 
     public static Component ValidateComponent<T>(Component Variable, Type componentType, Transform parent,Expression<Func<T>> variableExpression)
     {
-        // Equals(null) is used so that destroyed Unity objects, which compare equal to null, also
-        // trigger the lookup. A true C# null reference throws here.
-        if (Variable.Equals(null))
+        // Unity's == null, so that both a missing and a destroyed component trigger the lookup.
+        if (Variable == null)
         {
             // Check if variableExpression is accessing a member (field or property)
             if (variableExpression.Body is MemberExpression memberExpression)
@@ -1250,9 +1245,8 @@ public class BasicFunctions : MonoBehaviour
         Vector2 ab = b - a;
         Vector2 ap = p - a;
         float abSqrLen = ab.sqrMagnitude;
-        // A zero-length segment (a == b) makes this divide 0 by 0 and gives NaN, which then flows
-        // into closestPoint and the distance.
-        float t = Vector2.Dot(ap, ab) / abSqrLen;
+        // A zero-length segment (a == b) is its point.
+        float t = abSqrLen > 0 ? Vector2.Dot(ap, ab) / abSqrLen : 0f;
         t = Mathf.Clamp01(t);
         Vector2 closestPoint = a + t * ab;
         return Vector2.Distance(p, closestPoint);

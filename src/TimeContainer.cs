@@ -50,19 +50,18 @@ public struct TimeContainer
 
         if (_seconds)
         {
-            // Seconds gets no trailing colon here, so with seconds off but milliseconds on the
-            // text holds two colons in a row.
             _timeString += Seconds.ToString();
+
+            _timeString += ":";
         }
 
         if (_milliseconds)
         {
-            // Milliseconds puts its colon in front instead of after, so it joins straight onto the
-            // previous part.
-            _timeString = (_timeString + ":" + Milliseconds.ToString());
+            _timeString += Milliseconds.ToString();
         }
 
-        return _timeString;
+        // Only the separators between selected parts stay
+        return _timeString.TrimEnd(':');
     }
     
 

@@ -161,7 +161,11 @@ namespace UnityEngine
             set { verts = value != null ? (Vector3[])value.Clone() : new Vector3[0]; RecalculateBounds(); }
         }
 
-        public int[] triangles => (int[])tris.Clone();
+        public int[] triangles
+        {
+            get => (int[])tris.Clone();
+            set => tris = value != null ? (int[])value.Clone() : new int[0];
+        }
 
         public Bounds bounds { get; set; }
 

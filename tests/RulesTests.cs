@@ -273,22 +273,47 @@ public class RulesTests
     {
         var t = new TimeContainer(1, 5, 7, 30);
         TimeContainerLarge date = GetCurrentDateTimeFromSystemDateTime(new DateTime(2024, 3, 9));
-        Assert.Equal(new[] { "01-05-07-0030", "h:01_m:05_s:07_ms:0030", "1:5:7:30", "1:5::30", "7", "2024-03-09-00-00-00-0000",
+        Assert.Equal(new[] { "01-05-07-0030", "h:01_m:05_s:07_ms:0030", "1:5:7:30", "1:5:30", "1:5", "30", "7", "2024-03-09-00-00-00-0000",
             "Y:2024.M:03.D:09.h:00.m:00.s:00.ms:0000", "00-00-00-0000" }, new[] { t.GetTimeAsString(), t.GetTimeAsString(true, '_'),
-            t.GetTimeAsString(true, true, true, true), t.GetTimeAsString(true, true, false, true), t.GetTimeAsString(false, false, true, false),
+            t.GetTimeAsString(true, true, true, true), t.GetTimeAsString(true, true, false, true), t.GetTimeAsString(true, true, false, false),
+            t.GetTimeAsString(false, false, false, true), t.GetTimeAsString(false, false, true, false),
             date.GetTimeAsString(), date.GetTimeAsString(true, '.'), GetTimeFromSeconds(-5f).GetTimeAsString() });
     }
 
     static float[] R(params float[] v) => v.Select(f => MathF.Round(f, 4)).ToArray();
 
     [Fact]
-    public void BasicFunctions_RemapsClampAndScaleEachSide()
+    public void BasicFunctions_Numbers_RemapRoundRandom_ColliderMeasures()
     {
         Assert.Equal(new[] { 200f, 100f, 175f }, R(Remap(15f, 0f, 10f, 100f, 200f), Remap(-5f, 0f, 10f, 100f, 200f), Remap(2.5f, 0f, 10f, 200f, 100f)));
         static float PR(float v) => ProportionalRemap(v, -10f, 0f, 100f, -1f, 0f, 1f);
         Assert.Equal(new[] { 0.5f, -0.5f, 0f, 1f, -0.5f }, R(PR(50f), PR(-5f), PR(0f), PR(1000f), ProportionalRemap(-5f, 100f, 0f, -10f, 1f, 0f, -1f)));  // last: bounds reversed
-        Assert.Equal(new[] { 10f, 5f, 7f, -10f }, R(CeilToNearestMultipleOf(7f, 5f), CeilToNearestMultipleOf(7f, -5f),
-            CeilToNearestMultipleOf(7f, 0f), FloorToNearestMultipleOf(-7f, 5f)));
+        Assert.Equal(new[] { 10f, 10f, 7f, -10f, 5f, 0f }, R(CeilToNearestMultipleOf(7f, 5f), CeilToNearestMultipleOf(7f, -5f),
+            CeilToNearestMultipleOf(7f, 0f), FloorToNearestMultipleOf(-7f, 5f), FloorToNearestMultipleOf(7f, -5f),
+            GetInterpolationValueBetweenPointsIgnoreY(new Vector3(1, 0, 1), new Vector3(1, 5, 1), Vector3.zero)));  // last: A and B share XZ
+        new Game();
+        static string Rolls(int low, int high) => string.Join(" ", Enumerable.Range(0, 400).Select(_ => GetRandomInt(low, high)).Distinct().OrderBy(v => v));
+        Assert.Equal(new[] { "-3 -2", "-2 -1 0 1" }, new[] { Rolls(-3, -1), Rolls(-2, 2) });
+
+        var box = new GameObject("Box") { transform = { position = new Vector3(10f, 0f, 0f), localScale = 2f * Vector3.one } };
+        box.AddComponent<BoxCollider>().size = 2f * Vector3.one;
+        var ball = new GameObject("Ball") { transform = { localScale = new Vector3(1f, 2f, 1f) } }.AddComponent<SphereCollider>();
+        ball.radius = 1f;
+        var mesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.right, Vector3.up, Vector3.forward } };
+        mesh.triangles = new[] { 0, 2, 1, 0, 1, 3, 0, 3, 2, 1, 2, 3 };  // a tetrahedron of 1/6
+        var shard = new GameObject("Shard") { transform = { localScale = new Vector3(1f, 2f, 3f) } }.AddComponent<MeshCollider>();
+        shard.sharedMesh = mesh;
+        Assert.Equal(new[] { 2f, 2f, 2f, 33.5103f, 1f }, R(GetHighestPointInWorldSpace(box.GetComponent<Collider>()).x,
+            GetHighestPointInWorldSpace(box.GetComponent<Collider>()).y, GetHighestPointInWorldSpace(box.GetComponent<Collider>()).z,
+            GetSphereColliderVolume(ball), GetMeshColliderVolume(shard)));
+
+        BoxCollider myCollider = null;  // found on the child of that name, whether missing or destroyed
+        var named = new GameObject("myCollider").AddComponent<BoxCollider>();
+        named.transform.SetParent(box.transform, false);
+        Assert.Same(named, ValidateComponent(myCollider, typeof(BoxCollider), box.transform, () => myCollider));
+        myCollider = ball.gameObject.AddComponent<BoxCollider>();
+        UnityEngine.Object.DestroyImmediate(myCollider);
+        Assert.Same(named, ValidateComponent(myCollider, typeof(BoxCollider), box.transform, () => myCollider));
     }
 
     [Fact]
@@ -298,9 +323,11 @@ public class RulesTests
             SetFixedStringLength("12345", 3, "0"), SetFixedStringLength("7", 4, "ab"), SetFixedStringLength("7", 4, "ab", false),
             SetFixedStringLength("7", 3, "") });  // overshoot of a long fill trimmed off the far side; an empty fill is a space
         static string D(string s, byte n, bool zeros = true, char split = '.') => SetFixedFloatStringDecimalNumbers(s, n, zeros, split);
-        Assert.Equal(new[] { "100.200", "100.222", "1.23", "100.000", "100", "100,50" },
-            new[] { D("100.2", 3), D("100.222", 3), D("1.2345", 2), D(" 100 ", 3), D("100", 3, false), D("100,5", 2, true, ',') });
-        Assert.Equal(new[] { "ababab", "", "", "-5000" }, new[] { GetStringXTimes("ab", 3), GetStringXTimes("", 3), GetStringXTimes("a", -1), ShortIntToString(-5000) });
+        Assert.Equal(new[] { "100.200", "100.222", "1.23", "100.000", "100", "100,50", "100,000", "100" },
+            new[] { D("100.2", 3), D("100.222", 3), D("1.2345", 2), D(" 100 ", 3), D("100", 3, false), D("100,5", 2, true, ','),
+            D("100", 3, true, ','), D("100", 0) });
+        Assert.Equal(new[] { "ababab", "", "", "-5.0K", "-2.50M", "-999" }, new[] { GetStringXTimes("ab", 3), GetStringXTimes("", 3), GetStringXTimes("a", -1),
+            ShortIntToString(-5000), ShortIntToString(-2500000), ShortIntToString(-999) });
     }
 
     [Fact]
@@ -314,8 +341,8 @@ public class RulesTests
             X(P(0, 0, 2, 0), P(1, 0, 1, 2)), X(P(5, 5, 6, 6, 0, 0, 2, 0), P(1, -1, 1, 1)),  // T; a later segment
             X(P(0, 0), P(0, 0, 1, 1)) });  // a point has no segment
         static float Gap(List<Vector2> a, List<Vector2> b) => GetMinimumDistanceBetweenPaths(a, b);
-        Assert.Equal(new[] { 0f, 1f, 2f, float.MaxValue }, R(Gap(P(0, 0, 2, 2), P(0, 2, 2, 0)), Gap(P(0, 0, 2, 0), P(1, 1, 1, 3)),
-            Gap(P(0, 0, 1, 0), P(9, 9, 4, 0, 3, 0)), Gap(P(0, 0), P(0, 0, 1, 1))));
+        Assert.Equal(new[] { 0f, 1f, 2f, float.MaxValue, 3f }, R(Gap(P(0, 0, 2, 2), P(0, 2, 2, 0)), Gap(P(0, 0, 2, 0), P(1, 1, 1, 3)),
+            Gap(P(0, 0, 1, 0), P(9, 9, 4, 0, 3, 0)), Gap(P(0, 0), P(0, 0, 1, 1)), Gap(P(0, 0, 4, 0), P(2, 3, 2, 3))));  // last: a repeated point
     }
 
     [Fact]
