@@ -280,7 +280,7 @@ namespace UnityEngine.InputSystem
         internal void Update()
         {
             bool pressed = ControlsPressed();
-            bool rose = pressed && !wasPressed;
+            bool rose = pressed && (!wasPressed || controls.Exists(c => c.wasPressedThisFrame));  // a release and press between frames counts
             wasPressed = pressed;
             if (rose) performed?.Invoke(new CallbackContext());
         }
