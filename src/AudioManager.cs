@@ -40,6 +40,7 @@ public class AudioManager : MonoBehaviour
     private readonly List<AudioSource> sfxOneShotSources = new List<AudioSource>();
     private readonly Dictionary<int, int> sfxPitchRestoreTokens = new Dictionary<int, int>();
     private readonly Dictionary<int, Coroutine> sfxPitchRestoreRoutines = new Dictionary<int, Coroutine>();
+    private readonly Dictionary<int, (float pitch, float spatialBlend)> sfxSourceBaseSettings = new Dictionary<int, (float pitch, float spatialBlend)>();
     private bool subscribedToGameManager;
     private Coroutine musicFadeRoutine;
     private Coroutine musicTransitionRoutine;
@@ -482,7 +483,11 @@ public class AudioManager : MonoBehaviour
         volume = Mathf.Clamp01(volume);
 
         // Cancels an in-flight crossfade as well as a volume fade. A crossfade stopped this way
-        // leaves both sources playing at partial volume.
+        // also stops its incoming source, so only the active track plays.
+        if (musicTransitionRoutine != null && secondaryMusicSource != null)
+        {
+            (ReferenceEquals(activeMusicSource, musicSource) ? secondaryMusicSource : musicSource).Stop();
+        }
         StopMusicRoutines();
 
         if (immediate || musicFadeSeconds <= 0f)
@@ -809,9 +814,14 @@ public class AudioManager : MonoBehaviour
         float finalVolume = Mathf.Max(0f, volume) * Mathf.Max(0f, volumeScale);
 
         // Pitch and spatial blend are changed on a shared source, so the original values are
-        // captured here and restored after the clip ends.
-        float basePitch = target.pitch;
-        float baseSpatialBlend = target.spatialBlend;
+        // captured here and restored after the clip ends. While an earlier play's restore is still
+        // pending, the source carries that play's values, so the ones it recorded are the base.
+        if (!sfxSourceBaseSettings.TryGetValue(target.GetInstanceID(), out var baseSettings))
+        {
+            baseSettings = (target.pitch, target.spatialBlend);
+        }
+        float basePitch = baseSettings.pitch;
+        float baseSpatialBlend = baseSettings.spatialBlend;
         if (source != null)
         {
             // Match 3D positional behavior for moving objects, while keeping pitch/perf unchanged.
@@ -852,9 +862,9 @@ public class AudioManager : MonoBehaviour
         }
 
         // Tokens are per source. Each new play on the same source invalidates the previous
-        // restore, so the last caller's captured base values win. If the earlier sound is still
-        // playing, its pitch is what gets captured as the "base".
+        // restore; the base values stay recorded until a restore gives them back.
         int sourceId = source.GetInstanceID();
+        sfxSourceBaseSettings[sourceId] = (basePitch, baseSpatialBlend);
         int nextToken = 1;
         if (sfxPitchRestoreTokens.TryGetValue(sourceId, out int currentToken))
         {
@@ -872,6 +882,7 @@ public class AudioManager : MonoBehaviour
             source.pitch = basePitch;
             source.spatialBlend = baseSpatialBlend;
             sfxPitchRestoreRoutines.Remove(sourceId);
+            sfxSourceBaseSettings.Remove(sourceId);
             return;
         }
 
@@ -909,6 +920,7 @@ public class AudioManager : MonoBehaviour
         source.pitch = basePitch;
         source.spatialBlend = baseSpatialBlend;
         sfxPitchRestoreRoutines.Remove(sourceId);
+        sfxSourceBaseSettings.Remove(sourceId);
     }
 
     /// <summary>

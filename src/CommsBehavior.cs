@@ -262,12 +262,12 @@ public class CommsBehavior : MonoBehaviour
 				if (img == null)
 					continue;
 
-				// Uses the cached base colour so that each fade starts from the image's own alpha
-				// and not from an alpha already faded.
+				// Uses the cached base colour so that each fade scales the image's own alpha
+				// and not an alpha already faded.
 				Color baseColor = (uiImageBaseColors != null && i < uiImageBaseColors.Length)
 					? uiImageBaseColors[i]
 					: img.color;
-				baseColor.a = alpha;
+				baseColor.a *= alpha;
 				img.color = baseColor;
 			}
 		}
@@ -277,7 +277,7 @@ public class CommsBehavior : MonoBehaviour
 		if (fadeOutText && commsText != null)
 		{
 			Color textColor = commsTextBaseColor;
-			textColor.a = alpha;
+			textColor.a *= alpha;
 			commsText.color = textColor;
 		}
 	}

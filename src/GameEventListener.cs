@@ -71,6 +71,10 @@ public class GameEventListener : MonoBehaviour
         // Passes the sender and data from the raise straight through to the inspector-wired
         // methods.
         GameEventPairings[ID].response.Invoke(sender, data);
+        if (GameEventPairings[ID].UnregisterAfterRaise)
+        {
+            _event.UnregisterListener(this);
+        }
     }
 
 

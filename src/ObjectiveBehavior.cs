@@ -68,13 +68,9 @@ public class ObjectiveBehavior : MonoBehaviour
     {
         if (isOpen) return;
 
-       
-        // isOpen is set only when the tween completes, so repeated triggers during the swing
-        // restart the tween.
-        PlayDoorTween(openAngle, () =>
-        {
-            isOpen = true;
-        });
+        // isOpen is set at the request, so a toggle mid-swing reverses the door.
+        isOpen = true;
+        PlayDoorTween(openAngle, null);
     }
 
 
@@ -85,13 +81,9 @@ public class ObjectiveBehavior : MonoBehaviour
 
     public void ToggleDoor()
     {
-        // The target is chosen from isOpen, which a tween killed mid-swing never updated.
-        float targetAngle = isOpen ? 0f : openAngle;
+        isOpen = !isOpen;
 
-        PlayDoorTween(targetAngle, () =>
-        {
-            isOpen = !isOpen;
-        });
+        PlayDoorTween(isOpen ? openAngle : 0f, null);
     }
 
     /// <summary>

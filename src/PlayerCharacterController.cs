@@ -158,11 +158,9 @@ public class PlayerCharacterController : MonoBehaviour
         ReadInputs();
 
         // A step that ejects a pizza skips all movement, so the robot stands still for that
-        // physics step.
+        // physics step; the axes keep the held keys, so it drives on in the next.
         if (PizzaEjection())
         {
-            movement_Forwards.Value = 0f;
-            movement_Sideways.Value = 0f;
             if (tracksAudio != null && tracksAudio.isPlaying)
             {
                 tracksAudio.Stop();

@@ -187,12 +187,13 @@ public class SensorDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
     }
 
     /// <summary>
-    /// Returns the icon to where the drag began; the lifted placement is not restored here.
+    /// Returns the icon to where the drag began, and a placed sensor to the cells it held.
     /// </summary>
     private void Return()
     {
         transform.SetParent(startParent);
         transform.position = startPos;
+        if (hasStartPlacement) ui.CommitPlacementOnly(sensor, startGrid, startX, startY);
         ui.RefreshIndicators();
     }
     // ---------------- Geometry ----------------

@@ -19,7 +19,7 @@ public class LevelPartsTests
         string typing = g.Run("wait 1", "show");
         Assert.Matches("text   CommsText @\\(1020,110\\): \"Welcome to the [^\"]+\" color \\(1, 1, 1, 1\\)", typing);
         Assert.DoesNotContain("end of this corridor.", typing);
-        Assert.Contains("image  CommsBackground", typing);
+        Assert.Contains("image  CommsBackground @(960,110): sprite none color (0, 0, 0, 0.6)", typing);   // its own alpha
 
         Assert.Contains("voice): one-shot Tutorial Drive", g.Run("wait 4.1", "listen"));   // 5 s in
         Assert.Contains("voice): one-shot Tutorial Eject", g.Run("wait 3.1", "listen"));   // chained: after Drive's 3 s
@@ -79,6 +79,9 @@ public class LevelPartsTests
         Assert.Contains("SensorGridA_Cell_0_0 @(400,750): " + free, moved);
         Assert.Contains("SensorGridA_Cell_1_1 @(500,650): " + held, moved);
         Assert.Contains("one-shot ButtonClick", moved);
+        string back = g.Run("drag SensorItem(Clone) 100 100", "show");  // a placed item dropped off the grids holds its cells again
+        Assert.Contains("SensorItem(Clone) @(500,700)", back);
+        Assert.Contains("SensorGridA_Cell_1_1 @(500,650): " + held, back);
 
         g.Run("hover SensorItem(Clone) enter");
         Assert.DoesNotContain("SensorItemTooltip", g.Run("wait 1", "show"));
@@ -183,14 +186,15 @@ public class LevelPartsTests
         g.Run("wait 2");
         Assert.Contains("position (-2.6, 1.25, 6)", door());
 
-        // an added pairing answers its own event; the first pairing's event still toggles the door
+        // an added pairing answers its own event, once as it unregisters after a raise; the first pairing's event still toggles the door
         var ring = StandIn.CreateAsset<GameEvent>(null);
         var response = new CustomGameEvent();
         response.AddListener((sender, data) => Debug.Log("rang with " + data));
-        g.Find<GameEventListener>("EventDoor").AddEventPairing(new GameEventListener.GameEventResponsePair("Ring", ring, response, false));
+        g.Find<GameEventListener>("EventDoor").AddEventPairing(new GameEventListener.GameEventResponsePair("Ring", ring, response, true));
         ring.Raise(null, "42");
+        ring.Raise(null, "43");
         g.Run("wait 1");
-        Assert.True(g.Logged("rang with 42"));
+        Assert.Equal((true, false), (g.Logged("rang with 42"), g.Logged("rang with 43")));
         Assert.Contains("position (-2.6, 1.25, 6)", door());
         toggle.Raise();
         g.Run("wait 1");

@@ -173,6 +173,9 @@ public class MenuAndRobotTests
         Vector3 a = Pos(g, "PizzaSlice1"), b = Pos(g, "PizzaSlice5");
         Assert.False(g.Find<Rigidbody>("PizzaSlice1").isKinematic);
         Assert.True(Vector3.Distance(a, b) > 1f && a.z > 6f, $"the slices fly on and apart: {a} {b}");
+
+        g.Run("key w down", "frames 5", "tap space", "wait 0.5", "key w up");  // ejecting pauses the drive for one step only
+        Assert.True(Pos(g, "Robot").z > 1.5f, "drives on: " + Pos(g, "Robot"));
     }
 
     [Fact] // job 6
@@ -180,6 +183,7 @@ public class MenuAndRobotTests
     {
         SetProgress(-1);
         var g = new Game("Level1");
+        g.Run("call Objective ToggleDoor", "wait 0.4", "call Objective ToggleDoor", "wait 1.5");  // reversed mid-swing
         Assert.Contains("rotation (0, 0, 0)", g.Run("where ObjectiveDoor"));
         g.Run("key w down", "wait 19.7", "key w up", "frames 3");               // into the zone before the door
         Assert.Contains("rotation (0, 89.95, 0)", g.Run("where ObjectiveDoor"));
@@ -339,9 +343,9 @@ public class MenuAndRobotTests
         float far = float.Parse(Regex.Match(s, "low-pass Music Source A: cutoff ([0-9.]+) Hz").Groups[1].Value, CultureInfo.InvariantCulture);
         Assert.True(far > 15000f, "clear away from targets: " + far);
 
-        s = g.Run("call GameManager Die Fire", "wait 1", "listen");
-        Assert.Contains("DeathTrack (loop) volume 0.7", s);
-        s = g.Run("load Level1", "wait 1", "listen");                                   // the same level again
+        s = g.Run("call GameManager Die Fire", "frames 3", "listen");
+        Assert.Matches("DeathTrack \\(loop\\) volume 0\\.[0-9]", s);                        // fading in
+        s = g.Run("load Level1", "wait 3", "listen");                                   // the same level again, the crossfade cut short
         Assert.Contains("DefaultTrack (loop) volume 0.5", s);
         Assert.DoesNotContain("DeathTrack", s);
     }

@@ -175,7 +175,7 @@ public class RulesTests
         g = new Game();
         var lib = StandIn.CreateAsset<AudioLibrary>(l =>
         {
-            StandIn.Set(l, "sfx", new[] { Sfx("Beep", Clip("Beep"), 0.5f) }.ToList());
+            StandIn.Set(l, "sfx", new[] { Sfx("Beep", Clip("Beep"), 0.5f), new SfxEntry { name = "Warble", clip = Clip("Warble"), volume = 1f, randomizePitch = true } }.ToList());
             StandIn.Set(l, "voiceLines", new[] { Voice("Long", Clip("Long", 3f), "Long."), Voice("Short", Clip("Short"), "Short."), Voice("Silent", null, "Text only.") }.ToList());
         });
         AudioManager am = null;
@@ -185,7 +185,7 @@ public class RulesTests
     }
 
     [Fact]
-    public void AudioManager_SfxPoolReusesFinishedSources_CallerSourceRestored()
+    public void AudioManager_SfxPoolReusesFinishedSources_CallerSourceRestoredToItsOwnPitch()
     {
         AudioManager am = BareAudioManager(out Game g);
         int Pool() => StandIn.AllGameObjects.Count(o => o.name.StartsWith("SFX OneShot"));
@@ -203,6 +203,13 @@ public class RulesTests
         Assert.Equal((1f, true), (source.spatialBlend, source.isPlaying));
         g.Run("wait 0.85");  // 1 s clip at pitch 1.25
         Assert.Equal((0f, 1.25f, 2), (source.spatialBlend, source.pitch, Pool()));
+
+        am.PlaySfx("Warble", source);
+        Assert.NotEqual(1.25f, source.pitch);
+        am.PlaySfx("Beep", source);  // while the random-pitched one plays: at the source's own pitch
+        Assert.Equal(1.25f, source.pitch);
+        g.Run("wait 1");
+        Assert.Equal((0f, 1.25f), (source.spatialBlend, source.pitch));
     }
 
     [Fact]
