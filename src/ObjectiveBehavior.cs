@@ -1,6 +1,5 @@
 using UnityEngine;
 using DG.Tweening;
-using System;
 using UnityEngine.Serialization;
 
 public class ObjectiveBehavior : MonoBehaviour
@@ -70,7 +69,7 @@ public class ObjectiveBehavior : MonoBehaviour
 
         // isOpen is set at the request, so a toggle mid-swing reverses the door.
         isOpen = true;
-        PlayDoorTween(openAngle, null);
+        PlayDoorTween(openAngle);
     }
 
 
@@ -83,13 +82,13 @@ public class ObjectiveBehavior : MonoBehaviour
     {
         isOpen = !isOpen;
 
-        PlayDoorTween(isOpen ? openAngle : 0f, null);
+        PlayDoorTween(isOpen ? openAngle : 0f);
     }
 
     /// <summary>
     /// The rotation is absolute on local Y, with 0 as the closed angle.
     /// </summary>
-    private void PlayDoorTween(float targetY, Action onComplete)
+    private void PlayDoorTween(float targetY)
     {
         if (currentTween != null && currentTween.IsActive())
             currentTween.Kill();
@@ -103,7 +102,6 @@ public class ObjectiveBehavior : MonoBehaviour
         AudioManager.Instance.PlaySfx("Door Creak");
         currentTween = door.transform
             .DOLocalRotate(new Vector3(0f, targetY, 0f), duration)
-            .SetEase(ease)
-            .OnComplete(() => onComplete?.Invoke());
+            .SetEase(ease);
     }
 }
