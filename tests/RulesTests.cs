@@ -310,9 +310,8 @@ public class RulesTests
         mesh.triangles = new[] { 0, 2, 1, 0, 1, 3, 0, 3, 2, 1, 2, 3 };  // a tetrahedron of 1/6
         var shard = new GameObject("Shard") { transform = { localScale = new Vector3(1f, 2f, 3f) } }.AddComponent<MeshCollider>();
         shard.sharedMesh = mesh;
-        Assert.Equal(new[] { 2f, 2f, 2f, 33.5103f, 1f }, R(GetHighestPointInWorldSpace(box.GetComponent<Collider>()).x,
-            GetHighestPointInWorldSpace(box.GetComponent<Collider>()).y, GetHighestPointInWorldSpace(box.GetComponent<Collider>()).z,
-            GetSphereColliderVolume(ball), GetMeshColliderVolume(shard)));
+        Vector3 top = GetHighestPointInWorldSpace(box.GetComponent<Collider>());
+        Assert.Equal(new[] { 2f, 2f, 2f, 33.5103f, 1f }, R(top.x, top.y, top.z, GetSphereColliderVolume(ball), GetMeshColliderVolume(shard)));
 
         BoxCollider myCollider = null;  // found on the child of that name, whether missing or destroyed
         var named = new GameObject("myCollider").AddComponent<BoxCollider>();
