@@ -292,15 +292,14 @@ public class BasicFunctions : MonoBehaviour
 
     public static int GetRandomInt(int lowerLimit, int upperLimit, bool IncludeUpperLimit = false)
     {
-        // Random.Range is called with float arguments, so the upper limit can be returned only
-        // when IncludeUpperLimit is set and the roll lands exactly on it. The roll is rounded
-        // down. For example, -2.5 becomes -3.
+        // Random.Range is called with int arguments, so its upper bound is exclusive: the upper
+        // limit is returned only when IncludeUpperLimit is set.
         if (Mathf.Approximately(lowerLimit,upperLimit)) {return lowerLimit; }
 
-        float min = Mathf.Min(lowerLimit, upperLimit);
-        float max = Mathf.Max(lowerLimit, upperLimit);
+        int min = Mathf.Min(lowerLimit, upperLimit);
+        int max = Mathf.Max(lowerLimit, upperLimit);
 
-        return Mathf.FloorToInt(UnityEngine.Random.Range(min,IncludeUpperLimit ? max + 1 : max));
+        return UnityEngine.Random.Range(min,IncludeUpperLimit ? max + 1 : max);
     }
 
     /// <summary>

@@ -31,6 +31,12 @@ public class BlackAndWhiteCamera : Sensor
         base.Start();
     }
 
+    private void OnDestroy()
+    {
+        // The texture's memory is not freed with the object, so it is released here.
+        if (renderTexture != null) renderTexture.Release();
+    }
+
     protected override void UpdateSensor()
     {
 

@@ -47,6 +47,7 @@ public class GameEventListener : MonoBehaviour
             if (GameEventPairings[i].gameEvent == null)
             {
                 Debug.Log("name: " + gameObject.name);
+                continue;
             }
             // Registers this component once for every pairing. The event ignores repeats, so two
             // pairings on the same event still produce one call per raise.
@@ -59,6 +60,7 @@ public class GameEventListener : MonoBehaviour
         for (int i = 0; i < GameEventPairings.Length; i++)
         {
             // This must mirror OnEnable so that a disabled listener is no longer called.
+            if (GameEventPairings[i].gameEvent == null) continue;
             GameEventPairings[i].gameEvent.UnregisterListener(this);
         }
     }

@@ -70,6 +70,8 @@ public class ScreenTransitionManager : MonoBehaviour
     }
 
     private Coroutine transitionRoutine;
+    private AsyncOperation heldSceneLoad;
+    private VideoPlayer.EventHandler clipFinishedHandler;
 
     private void Awake()
     {
@@ -169,10 +171,11 @@ public class ScreenTransitionManager : MonoBehaviour
     private void StartTransitionInternal(string sceneName, int? sceneBuildIndex, LoadSceneMode loadSceneMode)
     {
         // A new request cancels the running transition; its scene load, if already started, still
-        // goes on.
+        // goes on, as the activation it held back is allowed.
         if (transitionRoutine != null)
         {
             StopCoroutine(transitionRoutine);
+            if (heldSceneLoad != null) heldSceneLoad.allowSceneActivation = true;
         }
 
         SetTransitionVisualsVisible(true);
@@ -205,6 +208,7 @@ public class ScreenTransitionManager : MonoBehaviour
             // Activation is held until loading reaches 0.9, the point at which Unity waits for
             // permission, and then released.
             sceneLoad.allowSceneActivation = false;
+            heldSceneLoad = sceneLoad;
 
             while (sceneLoad.progress < 0.9f)
             {
@@ -281,9 +285,11 @@ public class ScreenTransitionManager : MonoBehaviour
         bool finished = false;
 
         // Completion comes from the non-looping clip reaching its end; the handler is removed
-        // afterwards so it does not pile up across transitions.
-        VideoPlayer.EventHandler onFinished = delegate (VideoPlayer vp) { finished = true; };
-        transitionVideoPlayer.loopPointReached += onFinished;
+        // afterwards, or by the next clip when a cancelled transition left it, so it does not pile
+        // up across transitions.
+        transitionVideoPlayer.loopPointReached -= clipFinishedHandler;
+        clipFinishedHandler = delegate (VideoPlayer vp) { finished = true; };
+        transitionVideoPlayer.loopPointReached += clipFinishedHandler;
 
         transitionVideoPlayer.Play();
 
@@ -292,7 +298,7 @@ public class ScreenTransitionManager : MonoBehaviour
             yield return null;
         }
 
-        transitionVideoPlayer.loopPointReached -= onFinished;
+        transitionVideoPlayer.loopPointReached -= clipFinishedHandler;
         // Speed is reset so the next clip does not inherit this one's multiplier.
         transitionVideoPlayer.playbackSpeed = 1f;
     }

@@ -57,6 +57,7 @@ namespace UnityEngine
         }
 
         public bool Create() { return true; }
+        public void Release() { }
     }
 
     /// <summary>A blank sprite with a name.</summary>

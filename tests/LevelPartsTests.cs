@@ -199,6 +199,19 @@ public class LevelPartsTests
         toggle.Raise();
         g.Run("wait 1");
         Assert.Contains("position (-2.6, 3.75, 6)", door());
+
+        // a pairing with its event slot left empty is passed over on enable and on disable
+        var bell = StandIn.CreateAsset<GameEvent>(null);
+        var chime = new CustomGameEvent();
+        chime.AddListener((sender, data) => Debug.Log("chimed with " + data));
+        var holder = new GameObject("Bell");
+        holder.SetActive(false);
+        holder.AddComponent<GameEventListener>().GameEventPairings = new[] { default(GameEventListener.GameEventResponsePair), new GameEventListener.GameEventResponsePair("Bell", bell, chime, false) };
+        holder.SetActive(true);
+        bell.Raise(null, "1");
+        holder.SetActive(false);
+        bell.Raise(null, "2");
+        Assert.Equal((true, false), (g.Logged("chimed with 1"), g.Logged("chimed with 2")));
     }
 
     // ---------- 20. frame rate ----------

@@ -87,6 +87,14 @@ public class MenuAndRobotTests
         s = g.Run("wait 1.2", "show");
         Assert.DoesNotContain("Transition Video", s);
         Assert.Equal(1, Count(s, "text   ObjectiveTitle"));   // the new scene, once
+
+        // a new request while the load holds its activation: that load goes on, the new one follows
+        bool outFinished = false;
+        ScreenTransitionManager.Instance.TransitionOutFinished += () => outFinished = true;
+        g.Run("call ScreenTransitionManager StartTransition Level3");
+        while (!outFinished) g.Run("frames 1");
+        g.Run("call ScreenTransitionManager StartTransition Level4", "wait 5");
+        Assert.Equal("Level4", Scene);
     }
 
     [Fact] // job 3
