@@ -161,7 +161,7 @@ public class CustomGizmos : MonoBehaviour
         // input.
         direction.Normalize();
 
-        Vector3 endPos = position + direction.normalized * length;
+        Vector3 endPos = position + direction * length;
 
         // Calculate the two wing vectors of the arrow head
         Vector3 wing1 = Quaternion.LookRotation(direction) * Quaternion.Euler(180 + Angle, 0, 0) * Vector3.forward;
