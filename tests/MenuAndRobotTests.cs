@@ -27,7 +27,7 @@ public class MenuAndRobotTests
     static void SetProgress(int level)
         => typeof(GameManager).GetProperty(nameof(GameManager.HighestCompletedLevel)).GetSetMethod(true).Invoke(null, new object[] { level });
 
-    [Fact] // job 1
+    [Fact]
     public void MainMenu_AnyKeyOpensBox_HoverLabelsSlices_LockedAndUnmadeLevelsShowPopups_UnlockedLevelStarts()
     {
         SetProgress(0);  // level 1 completed
@@ -64,7 +64,7 @@ public class MenuAndRobotTests
         Assert.Equal(1, GameManager.Instance.currentLevel);
     }
 
-    [Fact] // job 2
+    [Fact]
     public void ScreenTransition_PlaysOutClip_LoadsScene_PlaysInClip_ThenHides()
     {
         var g = new Game("Level1");
@@ -97,7 +97,7 @@ public class MenuAndRobotTests
         Assert.Equal("Level4", Scene);
     }
 
-    [Fact] // job 3
+    [Fact]
     public void Robot_DrivesAndTurnsWithKeys_TracksAnimateAndSound_FrozenWhenDead()
     {
         var g = new Game("Level1");
@@ -123,7 +123,7 @@ public class MenuAndRobotTests
         Assert.DoesNotContain("TracksAudio", s);
     }
 
-    [Fact] // job 4
+    [Fact]
     public void ForceRobot_Throttle_MaxSpeed_MouseLook_Grip_Steering_Brake_Cursor()
     {
         var g = new Game("Level1");
@@ -159,7 +159,7 @@ public class MenuAndRobotTests
         Assert.True(Cursor.visible);
     }
 
-    [Fact] // job 5
+    [Fact]
     public void Space_EjectsPizzaFromHatch_ItSplitsIntoSlicesOnFirstContact()
     {
         var g = new Game("Level1");
@@ -186,7 +186,7 @@ public class MenuAndRobotTests
         Assert.True(Pos(g, "Robot").z > 1.5f, "drives on: " + Pos(g, "Robot"));
     }
 
-    [Fact] // job 6
+    [Fact]
     public void DrivingToTheDoor_OpensIt_SliceThroughDoorCompletesLevel_VictoryMusicAndEndscreen()
     {
         SetProgress(-1);
@@ -209,7 +209,7 @@ public class MenuAndRobotTests
         Assert.Contains("sprite EndscreenRetryIcon", s);
     }
 
-    [Fact] // job 7
+    [Fact]
     public void Hazards_InstantOverTimeFirePoison_DamageIndicatorShowsTypeAndFades()
     {
         var g = new Game("Level1");
@@ -246,7 +246,7 @@ public class MenuAndRobotTests
         Assert.Equal(before - 5f, Health, 0);                                           // 5/s
     }
 
-    [Fact] // job 8
+    [Fact]
     public void Death_ByLaserTrapOrHealthAtZero_DeathMusicEndscreenAndCount()
     {
         var g = new Game("Level1");
@@ -278,7 +278,7 @@ public class MenuAndRobotTests
         Assert.Contains("DeathTrack (loop)", s);
     }
 
-    [Fact] // job 9
+    [Fact]
     public void Endscreen_VictoryMenuRetry_DeathRetryMenu_EachThroughTheTransition()
     {
         var g = new Game("Level1");
@@ -310,7 +310,7 @@ public class MenuAndRobotTests
         Assert.Equal("Main Menu", Scene);
     }
 
-    [Fact] // job 10
+    [Fact]
     public void Header_ShowsObjectiveAndOneBarPerLife()
     {
         var g = new Game("Level1");
@@ -328,7 +328,7 @@ public class MenuAndRobotTests
         Assert.Equal(1, Count(s, "LifeBar(Clone)"));
     }
 
-    [Fact] // job 11
+    [Fact]
     public void Audio_SfxVoiceLinesMusicPerSceneWithCrossfade_LowPassNearTargets()
     {
         var g = new Game("Main Menu");
@@ -358,7 +358,7 @@ public class MenuAndRobotTests
         Assert.DoesNotContain("DeathTrack", s);
     }
 
-    [Fact] // job 11: a library saved before the typed lists (all in the legacy list) still plays and subtitles
+    [Fact] // a library saved before the typed lists (all in the legacy list) still plays and subtitles
     public void Audio_LegacyLibraryEntries_AreMigrated()
     {
         var g = new Game();
