@@ -830,8 +830,8 @@ public class AudioManager : MonoBehaviour
 
         // With randomPitch the pitch is multiplied by a factor from 0.6 to 1.4, applied on top of
         // the source's own pitch.
-        float pitch = randomPitch ? UnityEngine.Random.Range(0.6f, 1.4f) : 1f;
-        float playbackPitch = basePitch * pitch;
+        float pitchMultiplier = randomPitch ? UnityEngine.Random.Range(0.6f, 1.4f) : 1f;
+        float playbackPitch = basePitch * pitchMultiplier;
 
         target.pitch = playbackPitch;
         target.PlayOneShot(clip, finalVolume);
@@ -1009,14 +1009,13 @@ public class AudioManager : MonoBehaviour
             float absPitch = Mathf.Abs(voiceSource.pitch);
             // The duration is corrected for the voice source's pitch the same way as SFX, for
             // example a 3 s clip at pitch 1.5 finishes in 2 s.
-            float unityScaledSeconds = absPitch > 0.0001f ? (clipLength / absPitch) : clipLength;
-            finishesInRealtimeSeconds = unityScaledSeconds;
+            finishesInRealtimeSeconds = absPitch > 0.0001f ? (clipLength / absPitch) : clipLength;
 
             // The id is captured after CancelPendingVoiceLineFinished incremented it, so only this
             // playback can pass the check in the coroutine.
             int playbackId = voiceLinePlaybackId;
             voiceLineFinishedRoutine = StartCoroutine(
-                VoiceLineFinishedAfterRealtimeSeconds(playbackId, entry.name, unityScaledSeconds)
+                VoiceLineFinishedAfterRealtimeSeconds(playbackId, entry.name, finishesInRealtimeSeconds)
                 );
         }
 

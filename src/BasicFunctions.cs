@@ -143,9 +143,7 @@ public class BasicFunctions : MonoBehaviour
 
     public static float GetDistIgnoreY(Vector3 positionA, Vector3 positionB)
     {
-        var A = positionA.CastToV2();
-        var B = positionB.CastToV2();
-        return  Vector2.Distance(A, B);
+        return Vector2.Distance(positionA.CastToV2(), positionB.CastToV2());
 
     }
 
@@ -458,7 +456,7 @@ public class BasicFunctions : MonoBehaviour
     ///
     /// If the input string does NOT contain the splitChar and addZerosIfRound is false, the original string is returned
     /// </summary>
-    /// <param name="inputFloat"></param>
+    /// <param name="inputString"></param>
     /// <param name="desiredNumberOfDecimals"></param>
     /// <param name="addZerosIfRound"></param>
     /// <param name="splitChar"></param>
@@ -789,10 +787,10 @@ public class BasicFunctions : MonoBehaviour
         int totalMinutes = Mathf.FloorToInt(remainder / 60);
         float finalRemainder = remainder % 60;
 
-        int seconds_i = Mathf.FloorToInt(finalRemainder);
+        int wholeSeconds = Mathf.FloorToInt(finalRemainder);
         int milliseconds = Mathf.FloorToInt((finalRemainder % 1) * 1000);
 
-        return new TimeContainer(Mathf.Clamp(totalHours, 0, 9999), Mathf.Clamp(totalMinutes, 0, 59), Mathf.Clamp(seconds_i, 0, 59), Mathf.Clamp(milliseconds, 0, 999));
+        return new TimeContainer(Mathf.Clamp(totalHours, 0, 9999), Mathf.Clamp(totalMinutes, 0, 59), Mathf.Clamp(wholeSeconds, 0, 59), Mathf.Clamp(milliseconds, 0, 999));
     }
 
     #endregion
@@ -801,9 +799,7 @@ public class BasicFunctions : MonoBehaviour
 
     public static TimeContainerLarge GetCurrentDateTime()
     {
-        DateTime now = DateTime.Now;
-
-        return GetCurrentDateTimeFromSystemDateTime(now);
+        return GetCurrentDateTimeFromSystemDateTime(DateTime.Now);
     }
 
     public static TimeContainerLarge GetCurrentDateTimeFromSystemDateTime(DateTime now)

@@ -202,7 +202,7 @@ public class DamageIndicator : MonoBehaviour
             }
         }
 
-        // The fallback title names the death type, for example "You Died (Fall)".
+        // The fallback title names the death type, for example "You Died (Falling)".
         if (string.IsNullOrWhiteSpace(title)) title = $"You Died ({deathType})";
 
         if (titleText != null) titleText.text = title;

@@ -14,11 +14,11 @@ public class DelayedGameEventCRRunner : MonoBehaviour
             // The runner is created lazily on first access, so no scene setup is needed.
             if (_instance == null)
             {
-                var prefab = new GameObject("Game Event CR Runner - Do not delete :)");
-                _instance = prefab.AddComponent<DelayedGameEventCRRunner>();
+                var runnerObject = new GameObject("Game Event CR Runner - Do not delete :)");
+                _instance = runnerObject.AddComponent<DelayedGameEventCRRunner>();
                 // The runner survives scene loads, so pending delayed raises are not lost when the
                 // scene changes.
-                DontDestroyOnLoad(prefab);
+                DontDestroyOnLoad(runnerObject);
             }
 
             return _instance;

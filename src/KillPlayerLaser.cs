@@ -5,7 +5,7 @@ public class KillPlayerLaser : MonoBehaviour
     bool voiceLineTriggered;
 
     public string[] tagVoiceLine;
-    int deadVoiceLine;
+    int deathVoiceLineIndex;
 
     /// <summary>
     /// The line is chosen once per laser, so tagVoiceLine must be non-empty or this index is
@@ -13,7 +13,7 @@ public class KillPlayerLaser : MonoBehaviour
     /// </summary>
     private void Start()
     {
-        deadVoiceLine = Random.Range(0, tagVoiceLine.Length);
+        deathVoiceLineIndex = Random.Range(0, tagVoiceLine.Length);
     }
     private void OnTriggerEnter(Collider other)
     {
@@ -24,7 +24,7 @@ public class KillPlayerLaser : MonoBehaviour
             // player is dying.
             other.gameObject.GetComponent<CapsuleCollider>().enabled = false;
 
-            AudioManager.Instance.PlayVoiceLine(tagVoiceLine[deadVoiceLine],1f);
+            AudioManager.Instance.PlayVoiceLine(tagVoiceLine[deathVoiceLineIndex],1f);
             GameManager.Instance.Die(DeathType.Laser);
         }
     }

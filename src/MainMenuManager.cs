@@ -125,7 +125,7 @@ public class MainMenuManager : MonoBehaviour
             // Locate the pizza slice we're hovering over
             Ray ray = Camera.main.ScreenPointToRay(Mouse.current.position.ReadValue());
             RaycastHit hit;
-            int contactedCollider = -1;
+            int hoveredSliceIndex = -1;
             // The slice colliders sit on children, so the slice is looked up on the hit collider's
             // parent. Only slices in this menu's list count.
             if (Physics.Raycast(ray, out hit)
@@ -133,14 +133,14 @@ public class MainMenuManager : MonoBehaviour
                 && hit.collider.transform.parent.TryGetComponent<PizzaSliceMovement>(out PizzaSliceMovement pizzaSlice)
                 && PizzaSlices.Contains(pizzaSlice))
             {
-                contactedCollider = System.Array.IndexOf(PizzaSlices, pizzaSlice);
+                hoveredSliceIndex = System.Array.IndexOf(PizzaSlices, pizzaSlice);
             }
             // Set every frame, but it only reacts when the value changes, so the slide sound plays
             // only on a change.
-            SelectedIndex.Value = contactedCollider;
+            SelectedIndex.Value = hoveredSliceIndex;
 
             // start game
-            if (UnityEngine.InputSystem.Keyboard.current.enterKey.wasPressedThisFrame || Mouse.current.leftButton.wasPressedThisFrame)
+            if (Keyboard.current.enterKey.wasPressedThisFrame || Mouse.current.leftButton.wasPressedThisFrame)
             {
                 // enter or click level
                 if (SelectedIndex.Value != -1)

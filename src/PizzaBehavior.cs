@@ -45,7 +45,7 @@ public class PizzaBehavior : MonoBehaviour
         
         
         // Disable main body
-        System.Linq.Enumerable.ToList(pizzaColliders).ForEach(c => c.enabled = false);
+        pizzaColliders.ToList().ForEach(c => c.enabled = false);
         pizzaRb.isKinematic = true;
         
         // Enable pieces

@@ -40,8 +40,8 @@ public class PizzaSliceMovement : MonoBehaviour
         {
             // Speed ramps from 0 to MoveSpeed over 0.05s. With MoveSpeed at zero the loop never
             // ends until the hover changes again.
-            float dragRamp = Mathf.Clamp01(Timer / AccelerationTime);
-            float currentSpeed = Mathf.Lerp(0f, MoveSpeed, dragRamp); // 0 at start, MoveSpeed over time
+            float speedRamp = Mathf.Clamp01(Timer / AccelerationTime);
+            float currentSpeed = Mathf.Lerp(0f, MoveSpeed, speedRamp); // 0 at start, MoveSpeed over time
             PizzaSlice.localPosition = Vector3.MoveTowards(PizzaSlice.localPosition, targetPos, currentSpeed * Time.deltaTime);
             Timer += Time.deltaTime;
             yield return null;

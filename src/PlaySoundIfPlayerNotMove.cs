@@ -25,7 +25,7 @@ public class PlaySoundIfPlayerNotMove : MonoBehaviour
         GameManager.Instance.OnLevelLoad -= TimerNotMoving;
     }
 
-    private void TimerNotMoving(int i)
+    private void TimerNotMoving(int levelIndex)
     {
         StartCoroutine(RunForSeconds(timeUntilVoiceLine));
     }
