@@ -1,4 +1,4 @@
-// Jobs 12 to 22 of DESIGN section 7: the level's smaller parts (voice lines and subtitles, the sensor
+// The level's smaller parts (voice lines and subtitles, the sensor
 // pickup, inventory and screens, facility doors, fog, the how-to-play overlay, game events, the frame
 // rate, observables) driven through the example's scenes as a player would, and the utility library.
 using System;

@@ -1,5 +1,5 @@
-// Jobs 1-11 of DESIGN section 7 (menu, transitions, the robots, pizza, delivery, hazards, death, endscreen,
-// header, audio), each played through the example's scenes with Host commands, asserting what a player sees or hears.
+// The menu, transitions, the robots, pizza, delivery, hazards, death, the endscreen, the header and audio,
+// each played through the example's scenes with Host commands, asserting what a player sees or hears.
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;

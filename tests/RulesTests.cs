@@ -1,4 +1,4 @@
-// The rules and error paths the jobs rest on, one test a rule group; objects from StandIn.Build or the example's scenes.
+// The rules and error paths the game rests on, one test a rule group; objects from StandIn.Build or the example's scenes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
